@@ -58,7 +58,7 @@ namespace Tormera.Devices.DataCollection.ADR
         //evaluated once in c-tor (max possible id of next step - needed for knowing when walk is complete)
         private int Max { get; set; }
 
-        public IAdrConfigurationStep GetNextConfigurationStep(IAdrConfigurationStep currentStep)
+        public IAdrConfigurationStep GetNextConfigurationStep(IAdrConfigurationStep currentStep = null)
         {
             // A null current step starts the walk; anything else continues from that step.
             return currentStep == null ? GetFirstStep() : GetNextStep(currentStep as AdrConfigurationStep);

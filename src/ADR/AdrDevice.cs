@@ -5,6 +5,7 @@ using log4net;
 using Tormera.Common;
 using Tormera.Communications;
 using Tormera.Devices.DataCollection.ADR.Setup;
+using Tormera.Devices.DataCollection.ADR.Tasks;
 using Tormera.Devices.DataCollection.Common;
 using Tormera.Devices.DataCollection.Tasks;
 using Tormera.Protocol.Tasks;

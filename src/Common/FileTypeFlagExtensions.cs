@@ -43,7 +43,7 @@ namespace Tormera.Devices.DataCollection.Common
             return info != null ? info.FlagCharacter : 'X';
         }
 
-        public static FileTypeFlag GetFileTypeFromExtension(string getExtension)
+        public static FileTypeFlag GetFileTypeFromExtension(this string getExtension)
         {
             // Matching ignores case, so ".PVR" and ".pvr" both give PVR; an unknown extension
             // gives Other.
