@@ -1,6 +1,9 @@
 // Stand-in for an ADR characterised as an event recorder: its state, serial number, measurements
-// and queues of recorded events, answered through the 'E' sub-commands.
+// and queues of recorded events, answered through the 'E' sub-commands; while recording it also
+// reports each sensor event live as a text line.
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Tormera.Common;
 using Tormera.Devices.DataCollection.ADR;
@@ -32,6 +35,21 @@ namespace Tormera.Devices.DataCollection.Stubs
             { EventRecorderQueue.SensorEvents, new List<byte[]>() },
             { EventRecorderQueue.SystemEvents, new List<byte[]>() },
         };
+
+        /// <summary>
+        /// Keeps a sensor event (five bytes, its id first) in the sensor queue and writes its line:
+        /// the id in hex, the sensor letter and the time. False when the recorder is not recording.
+        /// </summary>
+        public bool RecordEvent(byte[] rawEvent, char sensor, TimeSpan time)
+        {
+            lock (_lock)
+            {
+                if (State != EventRecorderMemoryState.Recording) return false;
+                Queues[EventRecorderQueue.SensorEvents].Add(rawEvent);
+                WriteText(string.Format(CultureInfo.InvariantCulture, "{0:X2}{1}_{2:hh\\:mm\\:ss\\.ffffff}\r\n", rawEvent[0], sensor, time));
+                return true;
+            }
+        }
 
         private void EventRecorder(byte[] data)
         {

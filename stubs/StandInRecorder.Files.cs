@@ -31,13 +31,15 @@ namespace Tormera.Devices.DataCollection.Stubs
         private static readonly FileTypeFlag[] CurrentFileTypeCodes = { FileTypeFlag.None, FileTypeFlag.PVR, FileTypeFlag.Bin, FileTypeFlag.Event, FileTypeFlag.Log, FileTypeFlag.Setup };
         private List<StandInFile> _listing = new List<StandInFile>();
         private int _listed;
+        private bool _lastWasMalformed;
         private FileTypeFlag _currentFileType;
         private StandInFile _upload;
 
         public List<StandInFile> Files { get; } = new List<StandInFile>();
 
-        /// <summary>The next directory entry sent is one that cannot be read.</summary>
-        public bool SendMalformedEntry { get; set; }
+        /// <summary>The next this-many directory replies are entries that cannot be read, sent
+        /// before the next good one.</summary>
+        public int MalformedEntries { get; set; }
 
         /// <summary>Uploads are refused.</summary>
         public bool RefuseUploads { get; set; }
@@ -61,24 +63,23 @@ namespace Tormera.Devices.DataCollection.Stubs
                                             && (cleared == FileAttribute.AllAttributes || (f.Attributes & cleared) == 0)).ToList();
                 _listed = 0;
             }
-            else if (data.Length == 0)
+            else if (data.Length == 0 && !_lastWasMalformed)
             {
                 _listed++;
             }
 
-            if (_listed >= _listing.Count)
+            _lastWasMalformed = MalformedEntries > 0;
+            if (_lastWasMalformed)
             {
-                Reply(command, new byte[0]);
-                return;
+                MalformedEntries--;
+                var malformed = DirectoryEntry(new StandInFile { Name = "BAD" });
+                malformed[3] = 0x07;
+                Reply(command, malformed);
             }
-
-            var entry = DirectoryEntry(_listing[_listed]);
-            if (SendMalformedEntry)
+            else
             {
-                SendMalformedEntry = false;
-                entry[0] = 0x07;
+                Reply(command, _listed < _listing.Count ? DirectoryEntry(_listing[_listed]) : new byte[0]);
             }
-            Reply(command, entry);
         }
 
         /// <summary>The 75-byte directory entry of a file.</summary>

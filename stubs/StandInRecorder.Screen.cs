@@ -40,20 +40,22 @@ namespace Tormera.Devices.DataCollection.Stubs
         private void Key(byte key)
         {
             Reply('V', new byte[0]);
-            switch ((VirtualKey) key)
+            if ((VirtualKey) key == VirtualKey.Null)
             {
-                case VirtualKey.Null:
-                    Woken = true;
-                    return;
-                case VirtualKey.StartUi:
-                    ScreenOn = true;
-                    for (var line = 0; line < _screen.Length; line++) SendLine(line);
-                    if (!IsSabre) Reply('T', new[] { (byte) UICursorType.Underscore });
-                    SendCursor();
-                    return;
+                Woken = true;
+                return;
             }
 
-            if (!ScreenOn) return;
+            // Any key lights a dark screen, which is then sent whole; StartUi sends it again.
+            if (!ScreenOn || (VirtualKey) key == VirtualKey.StartUi)
+            {
+                ScreenOn = true;
+                for (var line = 0; line < _screen.Length; line++) SendLine(line);
+                if (!IsSabre) Reply('T', new[] { (byte) UICursorType.Underscore });
+                SendCursor();
+                return;
+            }
+
             switch ((VirtualKey) key)
             {
                 case VirtualKey.Escape:
@@ -174,10 +176,16 @@ namespace Tormera.Devices.DataCollection.Stubs
             return value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture).PadLeft(width) : new string('-', width);
         }
 
+        /// <summary>Writes the line, in two pieces when SplitNextReply is set.</summary>
         private void WriteText(string text)
         {
             var bytes = Encoding.ASCII.GetBytes(text);
-            Channel.Replies.Write(bytes, 0, bytes.Length);
+            var first = SplitNextReply ? bytes.Length / 2 : bytes.Length;
+            Channel.Replies.Write(bytes, 0, first);
+            if (!SplitNextReply) return;
+            SplitNextReply = false;
+            Channel.Replies.WaitUntilRead();
+            Channel.Replies.Write(bytes, first, bytes.Length - first);
         }
     }
 }

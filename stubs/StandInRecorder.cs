@@ -58,6 +58,9 @@ namespace Tormera.Devices.DataCollection.Stubs
         /// <summary>The next reply goes out with a wrong CRC.</summary>
         public bool CorruptNextReply { get; set; }
 
+        /// <summary>The data of the next this-many replies is cut to three bytes.</summary>
+        public int TruncateReplies { get; set; }
+
         /// <summary>The next reply goes out in two pieces, the second once the first has been read.</summary>
         public bool SplitNextReply { get; set; }
 
@@ -154,6 +157,12 @@ namespace Tormera.Devices.DataCollection.Stubs
 
         private void Reply(char command, byte[] data)
         {
+            if (TruncateReplies > 0)
+            {
+                TruncateReplies--;
+                data = data.Take(3).ToArray();
+            }
+
             var message = new byte[8 + data.Length];
             message[0] = (byte) '#';
             message[1] = (byte) command;

@@ -88,9 +88,13 @@ namespace Tormera.Devices.DataCollection.Tests
             var downloaded = new Dictionary<string, byte[]>();
             var task = _device.GetCommand<IMultipleFileDownloadTask>();
             task.Files = List(FileAttributeFlag.New).Cast<IDirectoryEntryEventArgs>().ToList();
+            var progress = new List<ProgressEventArgs>();
             task.OnFileDownloaded += (sender, e) => downloaded[e.FileName] = e.TheFile.ToArray();
+            task.OnProgressUpdate += (sender, e) => progress.Add(e);
             task.Execute(null);
             Assert.Equal(TaskStatus.Completed, task.Info.Status);
+            // The transfer reports the bytes read of each file on the level-2 bar.
+            Assert.Contains(progress, p => p.Level == 2 && p.Total == 3 && p.Current == 3);
             Assert.Equal(new byte[] { 1, 2, 3 }, downloaded["old.bin"]);
             Assert.Equal(new byte[] { 4, 5 }, downloaded["new.log"]);
             Assert.Equal(Newer, _device.DeviceSettings.CollectFilesSince);

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Tormera.Common;
+using Tormera.Devices.DataCollection.ADR;
+using Tormera.Devices.DataCollection.ADR.Setup;
+using Tormera.Devices.DataCollection.Common;
+using Tormera.Devices.DataCollection.Stubs;
+using Tormera.Devices.DataCollection.Tasks;
+using Tormera.Protocol.Tasks;
+using Xunit;
+
+namespace Tormera.Devices.DataCollection.Tests
+{
+    public class AdrSettingsTests
+    {
+        private readonly StandInRecorder _recorder = new StandInRecorder { Clock = new DateTime(2026, 5, 4, 3, 2, 1) };
+        private readonly AdrDevice _device;
+
+        public AdrSettingsTests()
+        {
+            _device = AdrLinkTests.Connect(_recorder);
+        }
+
+        [Fact]
+        public void DataSettingsAreReadInTheirUnits()
+        {
+            var task = _device.GetCommand<IDataSettingsTask>();
+            task.AddAllDataTypes();
+            var values = new Dictionary<ReadDataSetting, double>();
+            var times = new List<DateTimeEventArgs>();
+            task.OnDataSetting += (s, e) => values[e.Setting] = e.Value;
+            ((AdrDataSettingsTask) task).OnDateTime += (s, e) => times.Add(e);
+            task.Execute(null);
+
+            Assert.Equal(TaskStatus.Completed, task.Info.Status);
+            Assert.Equal(120, values[ReadDataSetting.SystemCurrent]);
+            Assert.Equal(12.5, values[ReadDataSetting.BatteryVoltage]);
+            Assert.Equal(23.5, values[ReadDataSetting.Temperature]);
+            Assert.Equal(3.0, values[ReadDataSetting.ADCInput3]);
+            Assert.InRange((times.Single().DateTime - new DateTime(2026, 5, 4, 3, 2, 1)).TotalSeconds, 0, 2);
+        }
+
+        [Fact]
+        public void ASettingOfTheWrongLengthIsNotTakenAsAnAnswer()
+        {
+            _recorder.TruncateReplies = 3;
+            var task = _device.GetCommand<IDataSettingsTask>();
+            task.AddDataType(ReadDataSetting.Temperature);
+            var values = 0;
+            task.OnDataSetting += (s, e) => values++;
+            task.Execute(null);
+
+            Assert.Equal(0, values);
+            Assert.Equal(TaskStatus.Failed, task.Info.Status);
+            Assert.Equal(3, _recorder.Requests.Count);
+        }
+
+        [Fact]
+        public void TheConfigurationIsReadIntoTheDevicesSetupFile()
+        {
+            var task = _device.GetCommand<IGetConfiguration>();
+            var progress = new List<ProgressEventArgs>();
+            task.OnProgressUpdate += (s, e) => progress.Add(e);
+            task.Execute(null);
+
+            Assert.Equal(TaskStatus.Completed, task.Info.Status);
+            var file = (IAdrSetupFile) task.Settings;
+            Assert.Same(_device.DeviceSettings.StudyConfiguration, file);
+            Assert.Equal("SITE01", file.SiteDetails.SiteId);
+            Assert.Equal("0001", _device.DeviceSettings.DeviceId);
+            Assert.NotEmpty(progress);
+        }
+
+        [Fact]
+        public void ASentConfigurationIsReadBack()
+        {
+            _device.GetCommand<IGetConfiguration>().Execute(null);
+            _device.DeviceSettings.DeviceGroup = "NORTH";
+            var send = _device.GetCommand<ISendConfiguration>();
+            send.Execute(null);
+            Assert.Equal(TaskStatus.Completed, send.Info.Status);
+            Assert.Equal("NORTH", Encoding.ASCII.GetString(_recorder.GetObject((byte) SetupFileBaseIdentifier.SiteSettings, (byte) SiteSetting.SiteId)));
+
+            _device.DeviceSettings.StudyConfiguration = new ADRSetupFile();
+            _device.GetCommand<IGetConfiguration>().Execute(null);
+            Assert.Equal("NORTH", _device.DeviceSettings.DeviceGroup);
+            Assert.Equal("0001", _device.DeviceSettings.DeviceId);
+        }
+
+        [Fact]
+        public void ARefusedObjectFailsTheSend()
+        {
+            _device.DeviceSettings.DeviceGroup = "NORTH";
+            _recorder.NegackRequests = 1;
+            var send = _device.GetCommand<ISendConfiguration>();
+            send.Execute(null);
+            Assert.Equal(TaskStatus.Failed, send.Info.Status);
+            Assert.Single(_recorder.Requests);
+        }
+    }
+}
