@@ -166,7 +166,9 @@ namespace Tormera.Devices.DataCollection.Stubs
                 {
                     for (var i = 0; i < 13; i++) record.Append(" " + Number(i < vehicle.Wheelbases.Length ? vehicle.Wheelbases[i] : null, 4));
                 }
-                WriteText(record.ToString().TrimStart() + "\r\n");
+                // Each field follows a separator space: the record starts at its first field.
+                if (record.Length > 0) record.Remove(0, 1);
+                WriteText(record + "\r\n");
                 return true;
             }
         }

@@ -170,12 +170,12 @@ namespace Tormera.Devices.DataCollection.Tests
             _send.SendEventRecorderFrequencyInformationRequest();
             _send.SendEventRecorderMCUVoltageRequest();
             _send.SendEventRecorderStopRecordingRequest();
-            _send.SendEventRecorderEraseAll(false);
+            _send.SendEventRecorderEraseAll();
             _send.SendEventRecorderStateRequest();
 
             Assert.True(all.Wait(5000));
             _listener.Stop(this);
-            Assert.Equal(new object[] { "started", 5, EventRecorderQueue.SystemEvents, "flushed", 3.3f, 1234.5f, "EF-40-17", 732, 3f, "stopped", "erase all", EventRecorderMemoryState.Ready }, seen);
+            Assert.Equal(new object[] { "started", 5, EventRecorderQueue.SystemEvents, "flushed", 3.3f, 1234.5f, "EF-40-17", 732, 3f, "stopped", "erase all", EventRecorderMemoryState.Recording }, seen);
             Assert.Empty(_recorder.Queues[EventRecorderQueue.SystemEvents]);
         }
     }
