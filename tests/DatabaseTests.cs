@@ -144,7 +144,7 @@ namespace Tormera.Devices.DataCollection.Tests
             using (var session = _factory.OpenSession())
             {
                 var adr = new AdrDevice();
-                adr.BoardDetails.Add(new SensorBoard { BoardType = BOARDTYPE, Slot = 2 });
+                adr.BoardDetails.Add(new SensorBoard { BoardType = ADRSensorBoardType.Axle, Slot = 2 });
                 adrId = (int) session.Save(adr);
                 sabreId = (int) session.Save(new SabreDevice());
                 session.Flush();
@@ -153,7 +153,7 @@ namespace Tormera.Devices.DataCollection.Tests
             using (var session = _factory.OpenSession())
             {
                 var board = Assert.Single(session.Get<AdrDevice>(adrId).BoardDetails);
-                Assert.Equal((BOARDTYPE, 2), (board.BoardType, board.Slot));
+                Assert.Equal((ADRSensorBoardType.Axle, 2), (board.BoardType, board.Slot));
                 Assert.IsType<SabreDevice>(session.Get<IDevice>(sabreId));
             }
         }

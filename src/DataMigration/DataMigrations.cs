@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using log4net;
 using NHibernate;
@@ -22,7 +23,7 @@ namespace Tormera.Devices.DataCollection.DataMigration
         {
             var steps = typeof(DataMigrations).Assembly.GetTypes()
                 .Where(type => typeof(IDataMigration).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract)
-                .Select(type => (IDataMigration) System.Activator.CreateInstance(type, true))
+                .Select(type => (IDataMigration) Activator.CreateInstance(type, true))
                 .OrderBy(step => step.StepNumber);
             foreach (var step in steps)
             {
