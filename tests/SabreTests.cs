@@ -131,6 +131,9 @@ namespace Tormera.Devices.DataCollection.Tests
             ScreenAndMonitorTests.WaitUntil(() => vehicles.Count == 1);
             Assert.Equal(3, ((AdrVehicleEventInfo) vehicles.Single()).AxleCount);
             Assert.Empty(sensors);
+
+            monitor.StopMonitoring();
+            Assert.False(sabre.Vehicle(new StandInVehicle(), fields));
         }
 
         [Fact]

@@ -55,6 +55,8 @@ namespace Tormera.Devices.DataCollection.Sabre
         public void StopMonitoring()
         {
             if (!_monitoringActive) return;
+            // 255 addresses every array, or every sensor, in one command.
+            Send.SendMonitorsCommand(MonitorGroup.Arrays, 255, MonitorEventType.PerVehicleRecords, false);
             Send.SendMonitorsCommand(MonitorGroup.Sensors, 255, MonitorEventType.Filtered, false);
             Listener.Stop(this);
             Listener.UnprocessedData -= PassToSensorListener;
