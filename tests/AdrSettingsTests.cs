@@ -54,6 +54,7 @@ namespace Tormera.Devices.DataCollection.Tests
 
             Assert.Equal(0, values);
             Assert.Equal(TaskStatus.Failed, task.Info.Status);
+            Assert.Equal(Common.Resource.NO_RESPONSE, task.Info.StatusText);
             Assert.Equal(3, _recorder.Requests.Count);
         }
 

@@ -18,6 +18,28 @@ namespace Tormera.Devices.DataCollection.Tests
         }
 
         [Fact]
+        public void TheMonitorTaskSendsTheCommandAndReportsTheAnswer()
+        {
+            var recorder = new StandInRecorder();
+            recorder.Channel.Open();
+            var listener = new AdrListener(recorder.Channel.Input);
+            var send = new AdrSend { OutputStream = recorder.Channel.Output };
+            var answers = new ConcurrentQueue<ResponseState>();
+            var on = new AdrMonitorTask(MonitorGroup.Arrays, 2, MonitorEventType.PerVehicleRecords, true, new Tormera.Common.TaskInfo(), listener, send);
+            on.OnMonitorResponse += (s, state) => answers.Enqueue(state);
+            on.Execute();
+            Assert.Equal(Tormera.Common.TaskStatus.Success, on.Info.Status);
+            Assert.True(recorder.Vehicle(new StandInVehicle { Array = 2 }, new ADR.Setup.VehicleMonitorFilter { Speed = true }));
+
+            recorder.IgnoreRequests = 3;
+            var off = new AdrMonitorTask(MonitorGroup.Arrays, 2, MonitorEventType.PerVehicleRecords, false, new Tormera.Common.TaskInfo(), listener, send) { MessageTimeout = 1 };
+            off.OnMonitorResponse += (s, state) => answers.Enqueue(state);
+            off.Execute();
+            Assert.Equal(Tormera.Common.TaskStatus.Fail, off.Info.Status);
+            Assert.Equal(new[] { ResponseState.Ack, ResponseState.NoResponse }, answers.ToArray());
+        }
+
+        [Fact]
         public void TheScreenTaskShowsTheScreenAndSendsKeys()
         {
             var recorder = new StandInRecorder();

@@ -288,9 +288,10 @@ namespace Tormera.Devices.DataCollection.ADR
                 case ADRTaskState.ResponseReceived:
                     result = true;
                     break;
-                // Still waiting after the last send means no reply arrived. NoResponse is recorded
-                // so that the final switch reports it.
+                // Still waiting, or waiting for a retry, after the last send means no reply arrived.
+                // NoResponse is recorded so that the final switch reports it.
                 case ADRTaskState.WaitingForResponse:
+                case ADRTaskState.NoResponseRetryPending:
                     result = false;
                     InternalTaskState = ADRTaskState.NoResponse;
                     break;

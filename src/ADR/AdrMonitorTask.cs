@@ -86,9 +86,10 @@ namespace Tormera.Devices.DataCollection.ADR
 				case ADRTaskState.ResponseReceived:
 					Info.Status = TaskStatus.Success;
 					break;
-				// A state still at WaitingForResponse means every try timed out, so it is reported
-				// and stored as NoResponse.
+				// A state still waiting, or waiting for a retry after the last timeout, means every
+				// try timed out, so it is reported and stored as NoResponse.
 				case ADRTaskState.WaitingForResponse:
+				case ADRTaskState.NoResponseRetryPending:
 				case ADRTaskState.NoResponse:
 					Info.Status = TaskStatus.Fail;
 					MonitorCommandEventHandler result = OnMonitorResponse;
