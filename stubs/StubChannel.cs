@@ -9,10 +9,25 @@ using Tormera.Communications;
 namespace Tormera.Devices.DataCollection.Stubs
 {
     /// <summary>
+    /// A stream of the line: written and read in order, never sought.
+    /// </summary>
+    public abstract class LineStream : Stream
+    {
+        public override void Flush() { }
+        public override bool CanRead => true;
+        public override bool CanSeek => false;
+        public override bool CanWrite => true;
+        public override long Length => throw new NotSupportedException();
+        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+        public override void SetLength(long value) => throw new NotSupportedException();
+    }
+
+    /// <summary>
     /// One direction of the line: Write queues bytes, Read blocks until there are some, and gives
     /// 0 (end of stream) once the line is closed and empty.
     /// </summary>
-    public class PipeStream : Stream
+    public class PipeStream : LineStream
     {
         private readonly Queue<byte> _bytes = new Queue<byte>();
         private bool _closed;
@@ -59,20 +74,12 @@ namespace Tormera.Devices.DataCollection.Stubs
             }
         }
 
-        public override void Flush() { }
-        public override bool CanRead => true;
-        public override bool CanSeek => false;
-        public override bool CanWrite => true;
-        public override long Length => throw new NotSupportedException();
-        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-        public override void SetLength(long value) => throw new NotSupportedException();
     }
 
     /// <summary>
     /// The device side of Output: every write goes to the recorder as it is made.
     /// </summary>
-    internal class RequestStream : Stream
+    internal class RequestStream : LineStream
     {
         private readonly Action<byte[]> _receive;
 
@@ -88,15 +95,8 @@ namespace Tormera.Devices.DataCollection.Stubs
             _receive(data);
         }
 
-        public override void Flush() { }
         public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
         public override bool CanRead => false;
-        public override bool CanSeek => false;
-        public override bool CanWrite => true;
-        public override long Length => throw new NotSupportedException();
-        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-        public override void SetLength(long value) => throw new NotSupportedException();
     }
 
     /// <summary>
