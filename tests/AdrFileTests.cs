@@ -154,16 +154,22 @@ namespace Tormera.Devices.DataCollection.Tests
             var task = _device.GetCommand<IDeleteFileTask>();
             task.FilesToDelete = List(out _).Cast<IDirectoryEntryEventArgs>().ToList();
             var deleted = new List<string>();
+            var statusTexts = new List<string>();
             var complete = false;
-            task.OnFileDeleted += (s, e) => deleted.Add(e.FileName);
+            task.OnFileDeleted += (s, e) =>
+            {
+                deleted.Add(e.FileName);
+                statusTexts.Add(task.Info.StatusText);
+            };
             task.OnFilesDeleteComplete += (s, e) => complete = true;
             var progress = new DualProgressWithCancelViewModel();
             task.Execute(progress);
 
             Assert.Equal(new[] { "S0001_261201.BIN", "S0001_261202.BIN" }, deleted);
             Assert.Equal("S0001_261201.LOG", _recorder.Files.Single().Name);
+            Assert.Equal(new[] { "Deleted file S0001_261201.BIN.", "Deleted file S0001_261202.BIN." }, statusTexts);
             Assert.True(complete);
-            Assert.Equal(Resources.AdrDeleteFileTask_DeleteOperationCompleted, progress.Secondary.Description);
+            Assert.Equal(string.Format(Resources.AdrDeleteFileTask_DeleteOperationCompleted, 2), progress.Secondary.Description);
         }
 
         [Fact]
@@ -176,7 +182,7 @@ namespace Tormera.Devices.DataCollection.Tests
             task.Execute(progress);
 
             Assert.Equal(2, _recorder.Files.Count);
-            Assert.Equal(Resources.DeleteOperationCancelled, progress.Secondary.Description);
+            Assert.Equal(string.Format(Resources.DeleteOperationCancelled, 1, 3), progress.Secondary.Description);
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace Tormera.Devices.DataCollection.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to AdrDeleteFileTask_DeleteOperationCompleted.
+        ///   Looks up a localized string similar to Delete operation completed; {0} file(s) deleted..
         /// </summary>
         internal static string AdrDeleteFileTask_DeleteOperationCompleted {
             get {
@@ -43,7 +43,7 @@ namespace Tormera.Devices.DataCollection.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to DeleteOperationCancelled.
+        ///   Looks up a localized string similar to Delete operation cancelled; {0} of {1} file(s) deleted..
         /// </summary>
         internal static string DeleteOperationCancelled {
             get {
@@ -52,7 +52,7 @@ namespace Tormera.Devices.DataCollection.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to DeletedFile.
+        ///   Looks up a localized string similar to Deleted file {0}..
         /// </summary>
         internal static string DeletedFile {
             get {
@@ -61,7 +61,7 @@ namespace Tormera.Devices.DataCollection.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to DeletingFile.
+        ///   Looks up a localized string similar to Deleting file {0}.
         /// </summary>
         internal static string DeletingFile {
             get {
@@ -70,7 +70,7 @@ namespace Tormera.Devices.DataCollection.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to NoResponseFromDevice.
+        ///   Looks up a localized string similar to No response from the device..
         /// </summary>
         internal static string NoResponseFromDevice {
             get {
@@ -88,7 +88,7 @@ namespace Tormera.Devices.DataCollection.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to UnableToDelete.
+        ///   Looks up a localized string similar to Unable to delete file {0}..
         /// </summary>
         internal static string UnableToDelete {
             get {
