@@ -50,7 +50,7 @@ namespace Tormera.Devices.DataCollection.ADR
             // 100 ms.
             var tick1COut = time2 - time1;
             // We have 1 transmission side, so assume it was half the session time.
-            var timeDifference = time2.Subtract(atci.Time.ToLocalTime()) + TimeSpan.FromTicks(tick1COut.Ticks / 2);
+            var timeDifference = time2.Subtract(atci.Time) + TimeSpan.FromTicks(tick1COut.Ticks / 2);
 
             // check if time is set.
             var asti = new AdrSetThenGetObject(Listener, Send)
@@ -96,7 +96,7 @@ namespace Tormera.Devices.DataCollection.ADR
             {
                 // This is midnight starting the recorder's next day. ChangeTo applies the measured
                 // offset to that moment.
-                var scheduledTime = atci.Time.ToLocalTime().AddDays(1).Date;
+                var scheduledTime = atci.Time.AddDays(1).Date;
                 details.At = scheduledTime;
                 details.ChangeTo = scheduledTime.Add(timeDifference);
                 details.Active = true;
