@@ -207,6 +207,14 @@ namespace Tormera.Devices.DataCollection.Stubs
             var request = data.Skip(1).ToArray();
             if (data[0] == (byte) SetupObjectDirection.Get)
             {
+                // A whole top-level object is asked for by its id and the terminating 0 alone.
+                if (request.Length == 2 && request[1] == 0)
+                {
+                    var entries = Entries(request.Take(1).ToArray());
+                    Reply('I', entries.Length == 0 ? new[] { NoSuchId } : new[] { (byte) SetupObjectDirection.Get }.Concat(Encode(request.Take(1).ToArray(), entries)).ToArray());
+                    return;
+                }
+
                 var path = request.Take(Depth(request)).ToArray();
                 var value = ReadObject(path);
                 if (value == null)
@@ -221,18 +229,44 @@ namespace Tormera.Devices.DataCollection.Stubs
                 return;
             }
 
-            var ids = new List<byte>();
-            var content = request;
-            var lengths = new SetupObjectLengthHandler();
-            do
-            {
-                ids.Add(content[0]);
-                var length = lengths.ReadLength(content, 1);
-                content = content.Skip(1 + lengths.EncodedLength(length)).Take(length).ToArray();
-            }
-            while (ids.Count < Depth(ids.ToArray()) && content.Length > 1);
+            Reply('I', new[] { WriteEntries(new byte[0], request) ? NoErrors : NoSuchId });
+        }
 
-            Reply('I', new[] { WriteObject(ids.ToArray(), content) ? NoErrors : NoSuchId });
+        /// <summary>
+        /// Writes each id, length, value entry of a set under the path, following it down until
+        /// the object's depth. A detail holds one entry a level; a whole top-level object holds
+        /// one for each of its sub-objects.
+        /// </summary>
+        private bool WriteEntries(byte[] path, byte[] content)
+        {
+            var lengths = new SetupObjectLengthHandler();
+            var written = true;
+            for (var offset = 0; offset < content.Length;)
+            {
+                var ids = path.Concat(new[] { content[offset] }).ToArray();
+                var length = lengths.ReadLength(content, offset + 1);
+                offset += 1 + lengths.EncodedLength(length);
+                var value = content.Skip(offset).Take(length).ToArray();
+                offset += length;
+                written &= ids.Length < Depth(ids) && value.Length > 1 ? WriteEntries(ids, value) : WriteObject(ids, value);
+            }
+            return written;
+        }
+
+        /// <summary>
+        /// The id, length, value entries of the objects held under the path, those deeper down
+        /// nested in the entry of their sub-object.
+        /// </summary>
+        private byte[] Entries(byte[] path)
+        {
+            var prefix = Key(path) + ".";
+            var entries = new List<byte>();
+            foreach (var id in _objects.Keys.Where(k => k.StartsWith(prefix)).Select(k => byte.Parse(k.Substring(prefix.Length).Split('.')[0])).Distinct().OrderBy(i => i))
+            {
+                var ids = path.Concat(new[] { id }).ToArray();
+                entries.AddRange(Encode(new[] { id }, GetObject(ids) ?? Entries(ids)));
+            }
+            return entries.ToArray();
         }
 
         private byte[] ReadObject(byte[] path)

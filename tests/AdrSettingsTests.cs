@@ -79,15 +79,22 @@ namespace Tormera.Devices.DataCollection.Tests
         {
             _device.GetCommand<IGetConfiguration>().Execute(null);
             _device.DeviceSettings.DeviceGroup = "NORTH";
+            // The event record timeout and the remote settings travel only in whole-object steps.
+            ((RawObjectBlock) _device.DeviceSettings.StudyConfiguration.RecorderData[RecorderSettingsIdentifier.EventRecordTimeout]).Data = new byte[] { 0x2A };
+            ((RawObjectBlock) ((ADRSetupFile) _device.DeviceSettings.StudyConfiguration)[SetupFileBaseIdentifier.RemoteSettings]).Data = new byte[] { 3, 2, 0x12, 0x34 };
             var send = _device.GetCommand<ISendConfiguration>();
             send.Execute(null);
             Assert.Equal(TaskStatus.Completed, send.Info.Status);
             Assert.Equal("NORTH", Encoding.ASCII.GetString(_recorder.GetObject((byte) SetupFileBaseIdentifier.SiteSettings, (byte) SiteSetting.SiteId)));
+            Assert.Equal(new byte[] { 0x2A }, _recorder.GetObject((byte) SetupFileBaseIdentifier.RecorderSettings, (byte) RecorderSettingsIdentifier.EventRecordTimeout));
 
-            _device.DeviceSettings.StudyConfiguration = new ADRSetupFile();
+            var file = new ADRSetupFile();
+            _device.DeviceSettings.StudyConfiguration = file;
             _device.GetCommand<IGetConfiguration>().Execute(null);
             Assert.Equal("NORTH", _device.DeviceSettings.DeviceGroup);
             Assert.Equal("0001", _device.DeviceSettings.DeviceId);
+            Assert.Equal(new byte[] { 0x2A }, ((RawObjectBlock) file.RecorderData[RecorderSettingsIdentifier.EventRecordTimeout]).Data);
+            Assert.Equal(new byte[] { 3, 2, 0x12, 0x34 }, ((RawObjectBlock) file[SetupFileBaseIdentifier.RemoteSettings]).Data);
         }
 
         [Fact]
