@@ -208,15 +208,9 @@ namespace Tormera.Devices.DataCollection.Stubs
             if (data[0] == (byte) SetupObjectDirection.Get)
             {
                 // A whole top-level object is asked for by its id and the terminating 0 alone.
-                if (request.Length == 2 && request[1] == 0)
-                {
-                    var entries = Entries(request.Take(1).ToArray());
-                    Reply('I', entries.Length == 0 ? new[] { NoSuchId } : new[] { (byte) SetupObjectDirection.Get }.Concat(Encode(request.Take(1).ToArray(), entries)).ToArray());
-                    return;
-                }
-
-                var path = request.Take(Depth(request)).ToArray();
-                var value = ReadObject(path);
+                var whole = request.Length == 2 && request[1] == 0;
+                var path = request.Take(whole ? 1 : Depth(request)).ToArray();
+                var value = whole ? Entries(path) : ReadObject(path);
                 if (value == null)
                 {
                     Reply('I', new[] { NoSuchId });
@@ -255,7 +249,7 @@ namespace Tormera.Devices.DataCollection.Stubs
 
         /// <summary>
         /// The id, length, value entries of the objects held under the path, those deeper down
-        /// nested in the entry of their sub-object.
+        /// nested in the entry of their sub-object; null when none is held.
         /// </summary>
         private byte[] Entries(byte[] path)
         {
@@ -266,7 +260,7 @@ namespace Tormera.Devices.DataCollection.Stubs
                 var ids = path.Concat(new[] { id }).ToArray();
                 entries.AddRange(Encode(new[] { id }, GetObject(ids) ?? Entries(ids)));
             }
-            return entries.ToArray();
+            return entries.Count == 0 ? null : entries.ToArray();
         }
 
         private byte[] ReadObject(byte[] path)
