@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using Tormera.Common;
 using Tormera.Devices.DataCollection.ADR6000;
 using Tormera.Devices.DataCollection.Common;
@@ -58,14 +57,17 @@ namespace Tormera.Devices.DataCollection.Tests
         public void SynchronizeTimeSetsTheDeviceClockFromThePc()
         {
             _server.Clock = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            // The device keeps whole seconds; starting early in a second keeps the echoed time
-            // inside the task's window.
-            while (DateTime.UtcNow.Millisecond > 300) Thread.Sleep(10);
             var task = _device.GetCommand<ISynchronizeTimeTask>();
             task.Execute(null);
             Assert.Equal(TaskStatus.Completed, task.Info.Status);
             Assert.Equal(TimeSynchronizationResult.TimeAdjustmentAccepted, task.SynchronizationResult);
             Assert.InRange((_server.Clock - DateTime.UtcNow).TotalSeconds, -2, 1);
+
+            // Sent late in a second, which the device drops, and a PC reading 150 ms on.
+            var clock = new AdrLinkTests.SteppingClock(new DateTime(2020, 3, 1, 10, 0, 0, 950, DateTimeKind.Utc), TimeSpan.FromMilliseconds(150));
+            var late = new Adr6000SynchronizeTimeTask(clock, new Tormera.Communications.WebHttpTransfer(), _server.DeviceName);
+            late.Execute(null);
+            Assert.Equal(TimeSynchronizationResult.TimeAdjustmentAccepted, late.SynchronizationResult);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Tormera.Common;
 using Tormera.Communications;
+using Tormera.Core;
 using Tormera.Devices.DataCollection.ADR;
 using Tormera.Devices.DataCollection.ADR.Setup;
 using Tormera.Devices.DataCollection.Stubs;
@@ -77,6 +78,37 @@ namespace Tormera.Devices.DataCollection.Tests
             Assert.True(slot.Active);
             Assert.Equal(recorder.Clock.AddDays(1).Date, slot.At);
             Assert.InRange((slot.ChangeTo - slot.At).TotalHours, 2.9, 3.1);
+
+            // A 10 s round trip for the get: the offset is the one at its middle, 3 h and 5 s.
+            recorder = new StandInRecorder { Clock = DateTime.Now.AddHours(-3), KeepsTime = false };
+            recorder.Channel.Open();
+            var send = new AdrSend { OutputStream = recorder.Channel.Output };
+            new ADRSynchronizeTimeTask(new AdrListener(recorder.Channel.Input), send, new SteppingClock(DateTime.Now, TimeSpan.FromSeconds(10))).Execute(null);
+            slot.DecodeValue(recorder.GetObject((byte) SetupFileBaseIdentifier.ScheduledTimeChange, (byte) TriggerIdentifier.NextDateTimeTriggerData, 1));
+            Assert.InRange((slot.ChangeTo - slot.At).TotalSeconds, 3 * 3600 + 4, 3 * 3600 + 7);
+        }
+
+        /// <summary>A PC clock that moves on by a step at each reading.</summary>
+        internal class SteppingClock : IDateTimeProvider, ITime
+        {
+            private readonly TimeSpan _step;
+            private DateTime _next;
+
+            public SteppingClock(DateTime start, TimeSpan step)
+            {
+                _next = start;
+                _step = step;
+            }
+
+            public DateTime Now => Read();
+            public DateTime UtcNow => Read();
+            DateTime ITime.UtcNow() => Read();
+
+            private DateTime Read()
+            {
+                _next += _step;
+                return _next - _step;
+            }
         }
 
         [Fact]
@@ -113,6 +145,24 @@ namespace Tormera.Devices.DataCollection.Tests
             get.Execute(null);
             Assert.True(get.OperationNotSupported);
             Assert.Equal(TaskStatus.Failed, get.Info.Status);
+        }
+
+        [Fact]
+        public void AFinishedSetupObjectTaskTakesNoLaterReplies()
+        {
+            var recorder = new StandInRecorder();
+            recorder.Channel.Open();
+            var listener = new AdrListener(recorder.Channel.Input);
+            var send = new AdrSend { OutputStream = recorder.Channel.Output };
+            var id = new AdrObjectId<SetupFileBaseIdentifier>(SetupFileBaseIdentifier.FirmwareVersion, new AdrObjectId<SetupDetail>(SetupDetail.Version, new AdrByteArray())).GetEncodedId();
+            var first = new AdrSetupObjTask(SetupObjectDirection.Get, id, new TaskInfo(), listener, send);
+            var raised = 0;
+            first.OnSetupObjectData += (s, e) => raised++;
+            first.Execute();
+            var second = new AdrSetupObjTask(SetupObjectDirection.Get, id, new TaskInfo(), listener, send);
+            second.Execute();
+            Assert.Equal(TaskStatus.Completed, second.Info.Status);
+            Assert.Equal(1, raised);
         }
 
         [Fact]

@@ -40,6 +40,16 @@ namespace Tormera.Devices.DataCollection.Tests
             Assert.Equal(23.5, values[ReadDataSetting.Temperature]);
             Assert.Equal(3.0, values[ReadDataSetting.ADCInput3]);
             Assert.InRange((times.Single().DateTime - new DateTime(2026, 5, 4, 3, 2, 1)).TotalSeconds, 0, 2);
+
+            // Triggered again, the task raises each answer once; done, it takes no later replies.
+            var raised = 0;
+            task.OnDataSetting += (s, e) => raised++;
+            task.Execute(null);
+            Assert.Equal(TaskStatus.Completed, task.Info.Status);
+            var other = _device.GetCommand<IDataSettingsTask>();
+            other.AddAllDataTypes();
+            other.Execute(null);
+            Assert.Equal(8, raised);
         }
 
         [Fact]

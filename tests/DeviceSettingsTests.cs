@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using Tormera.Common;
 using Tormera.Communications;
@@ -62,6 +63,13 @@ namespace Tormera.Devices.DataCollection.Tests
             settings.StudyConfiguration.RecorderData.VehicleMonitorFilters.Gap = true;
 
             Assert.Equal(new[] { "AdrDeviceSettings.SiteDetails.SiteId", "AdrDeviceSettings.RecorderData.VehicleMonitorFilters.Gap" }, names);
+
+            // A configuration put in its place is followed instead of the old one.
+            var replaced = settings.StudyConfiguration;
+            settings.StudyConfiguration = new AdrDeviceSettings().StudyConfiguration;
+            replaced.RecorderData.VehicleMonitorFilters.Speed = true;
+            settings.StudyConfiguration.RecorderData.VehicleMonitorFilters.Headway = true;
+            Assert.Equal("AdrDeviceSettings.RecorderData.VehicleMonitorFilters.Headway", names.Skip(2).Single());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Tormera.Common;
 using Tormera.Devices.DataCollection.ADR;
@@ -102,6 +103,21 @@ namespace Tormera.Devices.DataCollection.Tests
             Assert.Equal(new[] { 3, 3, 2, 0 }, blocks.Select(b => b.Count));
             Assert.Equal(queue.SelectMany(e => e), blocks.SelectMany(b => b.Events).SelectMany(e => e.Data));
             Assert.Equal(new[] { 0x0F }, live);
+        }
+
+        [Fact]
+        public void TextAfterTheLastSensorEventOfAReadIsPassedOnAtOnce()
+        {
+            var sensors = new EventRecorderSensorEventListener();
+            var live = new List<int>();
+            var passedOn = new List<byte>();
+            sensors.OnSensorEvent = e => live.Add(e.EventId);
+            sensors.UnprocessedData += (s, e) => passedOn.AddRange(e.Value);
+
+            sensors.ProcessData(Encoding.ASCII.GetBytes("0FA_12:34:56.781234\r\nready\r\n"));
+
+            Assert.Equal(new[] { 0x0F }, live);
+            Assert.Equal("\nready\r\n", Encoding.ASCII.GetString(passedOn.ToArray()));
         }
 
         [Fact]

@@ -37,9 +37,13 @@ namespace Tormera.Devices.DataCollection.Tests
         [Fact]
         public void PingIsTrueForASabreAndFalseForAUnitAnsweringItsVersion()
         {
-            var ping = Connect(new StandInRecorder(sabre: true)).GetCommand<IPingTask>();
+            var sabre = new StandInRecorder(sabre: true);
+            var ping = Connect(sabre).GetCommand<IPingTask>();
             ping.Execute(null);
             Assert.True(ping.PingResult);
+            sabre.NegackRequests = 1;
+            ping.Execute(null);
+            Assert.False(ping.PingResult);
 
             var adr = Connect(new StandInRecorder()).GetCommand<IPingTask>();
             adr.Execute(null);

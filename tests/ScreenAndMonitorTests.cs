@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Tormera.Devices.DataCollection.ADR;
+using Tormera.Devices.DataCollection.ADR.Setup;
 using Tormera.Devices.DataCollection.Common;
 using Tormera.Devices.DataCollection.Stubs;
 using Xunit;
@@ -65,6 +68,11 @@ namespace Tormera.Devices.DataCollection.Tests
             Assert.Equal(1, lines.Last().LineNumber);
             Assert.Equal((1, 1), (positions.Last().X, positions.Last().Y));
 
+            // A line shorter than the screen is shown as it comes.
+            recorder.SendFrame('L', new byte[] { 3, (byte) 'O', (byte) 'K' });
+            WaitUntil(() => lines.Count == 7);
+            Assert.Equal((3, "OK"), (lines.Last().LineNumber, lines.Last().LineText));
+
             screen.SendKey((char) VirtualKey.Escape);
             WaitUntil(() => off == 1);
             screen.StopMonitoring();
@@ -126,6 +134,17 @@ namespace Tormera.Devices.DataCollection.Tests
             Assert.Equal(new int?[] { 64, 2 }, new[] { vehicle.Speed, vehicle.AxleCount });
             Assert.Equal(TimeSpan.MinValue, vehicle.ArrivalTime);
             Assert.Empty(vehicle.Wheelbase);
+        }
+
+        [Fact]
+        public void TheVehicleListenerReadsBelowZeroTemperatures()
+        {
+            var vehicles = new List<IVehicleEventInfo>();
+            var listener = new AdrVehicleEventListener(new VehicleMonitorFilter { Speed = true, RoadTemperature = true }) { OnVehicleEvent = vehicles.Add };
+
+            listener.ProcessData(Encoding.ASCII.GetBytes(" 64  -5\r\n 70 -12\r\n 81  21\r\n"));
+
+            Assert.Equal(new int?[] { -5, -12, 21 }, vehicles.Select(v => ((AdrVehicleEventInfo) v).RoadTemperature));
         }
     }
 }

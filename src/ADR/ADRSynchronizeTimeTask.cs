@@ -45,12 +45,12 @@ namespace Tormera.Devices.DataCollection.ADR
             if (Info.Status == TaskStatus.Failed)
                 return;
 
-            // This is the round-trip time of the get. Half of it is added on the assumption that
-            // the reply spent half the session in transit. For example, a 200 ms round trip adds
-            // 100 ms.
+            // This is the round-trip time of the get. Half of it is added to the time the request
+            // left, on the assumption that the reply was made half way through the session. For
+            // example, a 200 ms round trip adds 100 ms.
             var tick1COut = time2 - time1;
             // We have 1 transmission side, so assume it was half the session time.
-            var timeDifference = time2.Subtract(atci.Time) + TimeSpan.FromTicks(tick1COut.Ticks / 2);
+            var timeDifference = time1.Subtract(atci.Time) + TimeSpan.FromTicks(tick1COut.Ticks / 2);
 
             // check if time is set.
             var asti = new AdrSetThenGetObject(Listener, Send)

@@ -129,11 +129,11 @@ namespace Tormera.Devices.DataCollection.ADR
 
         /// <summary>
         /// Labels used only for status text. A setting without an entry falls back to its enum name
-        /// in GetDataString. Dictionary.Add throws on a key already present, so this is meant to
-        /// fill an empty lookup.
+        /// in GetDataString. The lookup is cleared first, so a task triggered again fills it anew.
         /// </summary>
         protected void InitResource()
         {
+            _stringLookup.Clear();
             // Initialize a string list to use with Data setting.
             _stringLookup.Add(ReadDataSetting.ADCInput1, Devices.DataCollection.Common.Resource.DATA_SETTING_ADC1);
             _stringLookup.Add(ReadDataSetting.ADCInput2, Devices.DataCollection.Common.Resource.DATA_SETTING_ADC2);
@@ -195,6 +195,12 @@ namespace Tormera.Devices.DataCollection.ADR
                 }
                 Info.ProgressPercent += (byte) percentIncrement;
             }
+
+            // The listener is shared with other tasks, so this task's handlers go once it is done.
+            Listener.OnDataSetting -= Listener_OnDataSetting;
+            Listener.OnDateTime -= Listener_OnDateTime;
+            Listener.OnNegack -= Listener_OnNegack;
+            RemoveMessageHandling();
 
             // Forced to 100 whether or not every setting succeeded, to cover the rounding loss and
             // the early break.

@@ -37,8 +37,7 @@ namespace Tormera.Devices.DataCollection.ADR
             _studyConfiguration.ArraySettings.ActiveArrayCount = 1; // Default for ADR
 
             // The flag is set before the Changed hookup. A setter replacing the configuration also
-            // sets it but does not subscribe, so a replaced configuration does not forward change
-            // events.
+            // sets it, and moves the subscription to the new configuration.
             _studyConfigurationInitialized = true;
 
             // Plain cast: if the setup type stops implementing IRaisesChanged, t is null and the
@@ -110,8 +109,10 @@ namespace Tormera.Devices.DataCollection.ADR
 
             set
             {
+                if (_studyConfiguration is IRaisesChanged replaced) replaced.Changed -= StudyConfigurationChanged;
                 _studyConfiguration = value;
                 _studyConfigurationInitialized = true;
+                if (value is IRaisesChanged t) t.Changed += StudyConfigurationChanged;
             }
         }
 

@@ -437,9 +437,9 @@ namespace Tormera.Devices.DataCollection.ADR {
             if (OnUILine == null) {
                 return;
             }
-            // Data of 9 bytes or fewer is ignored, so a line update needs at least 10 data bytes:
-            // a line number byte and then the text.
-            if (dataLength <= 9) {
+            // A line update needs at least its line number byte; the text after it may be short
+            // or empty.
+            if (dataLength < 1) {
                 return;
             }
             // Line number = 1st byte of data.

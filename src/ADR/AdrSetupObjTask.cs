@@ -54,12 +54,6 @@ namespace Tormera.Devices.DataCollection.ADR
             this.InternalTaskState = ADRTaskState.Initializing;
             this.Info = info;
             this.InitInfo();
-
-            // Handlers are attached at construction and are never detached in this class, so the
-            // listener keeps this task alive.
-            this.Listener.OnSetupObjectData += this.m_oListener_OnSetupObjectData;
-            this.Listener.OnSetSetupObjectResponse += m_oListener_OnSetSetupObjectResponse;
-            Listener.OnNegack += m_oListener_OnNegack;
         }
 
         protected override ILog Logger
@@ -119,6 +113,11 @@ namespace Tormera.Devices.DataCollection.ADR
         protected override void InternalTrigger(object commandParameters)
         {
             this.VerifyRequiredProperties();
+            // Handlers are attached for this run only, so the shared listener does not keep the
+            // task alive or hand it later replies.
+            this.Listener.OnSetupObjectData += this.m_oListener_OnSetupObjectData;
+            this.Listener.OnSetSetupObjectResponse += m_oListener_OnSetSetupObjectResponse;
+            Listener.OnNegack += m_oListener_OnNegack;
             // TickCount is in milliseconds and wraps around, so the logged delta is only
             // meaningful for short runs.
             var start = Environment.TickCount;
@@ -143,6 +142,10 @@ namespace Tormera.Devices.DataCollection.ADR
                 this.SendMessageWaitForReplyWithTimeout();
                 tryCount++;
             }
+
+            this.Listener.OnSetupObjectData -= this.m_oListener_OnSetupObjectData;
+            this.Listener.OnSetSetupObjectResponse -= m_oListener_OnSetSetupObjectResponse;
+            Listener.OnNegack -= m_oListener_OnNegack;
 
             // Set progress to 100%
             this.Info.ProgressPercent = 100;

@@ -61,7 +61,7 @@ namespace Tormera.Devices.DataCollection.ADR
             if (_filter.Speed) sb.Append(GetNumericFieldRegex("Speed", 3)); // Mean vehicle velocity 0-999
             if (_filter.MagneticLength) sb.Append(GetNumericFieldRegex("MagneticLength", 3)); // Magnetic length 0-999
             if (_filter.TotalWheelbase) sb.Append(GetNumericFieldRegex("TotalWheelbase", 3)); // Optional total axle spacing 0-999
-            if (_filter.RoadTemperature) sb.Append(GetNumericFieldRegex("Temperature", 3)); // Optional road temperature -99 to 99
+            if (_filter.RoadTemperature) sb.Append(" (?<Temperature>[ 0-9-]{2}[0-9]|[\\?-]{3})"); // Optional road temperature -99 to 99, its minus sign in a digit's place
             if (_filter.GrossWeight) sb.Append(GetNumericFieldRegex("GrossWeight", 6)); // Optional gross vehicle weight 0-99999
             if (_filter.Nax) sb.Append(GetNumericFieldRegex("AxleCount", 2)); // Optional axle count 0-15 (number 0-15 on all axle detector configurations)
             if (_filter.AxleGroupCount) sb.Append(GetNumericFieldRegex("AxleGroupCount", 2)); // Optional axle group count 0-12

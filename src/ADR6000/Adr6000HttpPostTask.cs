@@ -7,8 +7,8 @@ using Tormera.Protocol;
 namespace Tormera.Devices.DataCollection.ADR6000
 {
     /// <summary>
-    /// Base class for POST requests. Unlike the GET base, it never checks the HTTP status, so
-    /// success rests entirely on ResponseStringValid.
+    /// Base class for POST requests. Like the GET base, the task completes only when the device
+    /// answers OK and the subclass accepts the body.
     /// </summary>
     internal abstract class ADR6000HttpPostTask : TaskBase
     {
@@ -31,7 +31,7 @@ namespace Tormera.Devices.DataCollection.ADR6000
             {
                 var result = transferUsing.PostToUrlByHttp(url, arguments);
                 var resultString = result.Data;
-                if (ResponseStringValid(resultString))
+                if (result.Response == HttpProtocolResponse.OK && ResponseStringValid(resultString))
                 {
                     Info.Status = TaskStatus.Completed;
                 }

@@ -21,6 +21,8 @@ namespace Tormera.Devices.DataCollection.ADR6000
         /// </summary>
         private const int MaxSetDifference = 5; //seconds
 
+        private DateTime _sentTime;
+
         internal Adr6000SynchronizeTimeTask(ITime dateTimeProvider, Tormera.Communications.IHttpTransfer transferUsing, string deviceName) : base(transferUsing)
         {
             _dateTime = dateTimeProvider;
@@ -39,7 +41,8 @@ namespace Tormera.Devices.DataCollection.ADR6000
         {
             // The invariant culture keeps the digits and separators fixed, giving for example
             // "time=2020-03-01T14:05:09Z".
-            return string.Format(CultureInfo.InvariantCulture, "time={0:yyyy-MM-ddTHH:mm:ssZ}", _dateTime.UtcNow());
+            _sentTime = _dateTime.UtcNow();
+            return string.Format(CultureInfo.InvariantCulture, "time={0:yyyy-MM-ddTHH:mm:ssZ}", _sentTime);
         }
 
         private readonly ILog _logger = LogManager.GetLogger(typeof(Adr6000SynchronizeTimeTask));
@@ -51,9 +54,9 @@ namespace Tormera.Devices.DataCollection.ADR6000
             try
             {
                 var resultTime = DateTime.ParseExact(responseString,"yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
-                // The difference is measured against a fresh PC reading taken after the reply
-                // arrives.
-                var diff = resultTime.Subtract(_dateTime.UtcNow());
+                // The difference is measured against the time sent, so the round trip does not
+                // count against the device.
+                var diff = resultTime.Subtract(_sentTime);
                 // The window is (-1, 5] seconds. The lower bound allows for the seconds truncated
                 // by the format, and the upper bound allows for the device's clock running on. For
                 // example, a difference of -0.8 s passes and 6 s fails.

@@ -54,6 +54,7 @@ namespace Tormera.Devices.DataCollection.EventRecorder
                     // If possible message start is set, then need to hold off sending until all data sent
                     var dataLength = (_possibleMessageStart > -1) ? _possibleMessageStart : _dataToProcess.Length;
                     SendAsNotProcessed(dataLength);
+                    break;
                 }
 
                 // Start of event message not found at newData[0]
@@ -76,13 +77,13 @@ namespace Tormera.Devices.DataCollection.EventRecorder
                     LocateEventMessage(_dataToProcess);
 
                     // Event message not finished so stop processing it
-                    if (_messageEnd < 0)
+                    if (_messageStart >= 0 && _messageEnd < 0)
                         break;
                 }
             }
 
-            // If data left then locate next message
-            while (_messageStart > 0);
+            // If data left then locate next message, or write it out when there is none
+            while (_messageStart != 0);
         }
 
         private void SendAsNotProcessed(int numberOfBytes)

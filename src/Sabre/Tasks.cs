@@ -79,9 +79,11 @@ namespace Tormera.Devices.DataCollection.Sabre
 
         protected override void InternalTrigger(object commandParameters)
         {
+            PingResult = false;
+            _data.Data = new byte[0];
             base.InternalTrigger(commandParameters);
 
-            // PingResult stays false (or keeps its last value) when no data came back.
+            // PingResult stays false when no data came back.
             if (_data != null && _data.Data != null && _data.Data.Length>0)
             {
                 var s = System.Text.Encoding.ASCII.GetString(_data.Data)[0];
