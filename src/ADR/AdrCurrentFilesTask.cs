@@ -302,7 +302,7 @@ namespace Tormera.Devices.DataCollection.ADR
                 {
                     byte[] dirEntryData = new byte[length];
                     Array.Copy(data.Value, 4, dirEntryData, 0, length);
-                    OnDirectoryEntry(this, new AdrDirectoryEntryEventArgs(Send.ComId, dirEntryData));
+                    OnDirectoryEntry?.Invoke(this, new AdrDirectoryEntryEventArgs(Send.ComId, dirEntryData));
                 }
             }
             // Marks the response as received even when no entry was forwarded, which lets the get

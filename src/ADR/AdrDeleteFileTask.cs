@@ -45,6 +45,7 @@ namespace Tormera.Devices.DataCollection.ADR
                 // The handlers and bad-message retry are registered before the first send, and the
                 // finally block undoes all of them.
                 RetryBadMessagesOfType("K");
+                var failed = false;
                 foreach (IDirectoryEntryEventArgs file in FilesToDelete)
                 {
                     // Checked only between files. A delete already sent is allowed to finish.
@@ -61,7 +62,11 @@ namespace Tormera.Devices.DataCollection.ADR
                     // acknowledgement leaves CurrentStep unchanged, so the counts report files
                     // actually removed.
                     SendMessageWithRetries();
+                    failed |= Info.Status == TaskStatus.Failed;
                 }
+
+                // A file that was not deleted fails the task, whatever the files after it did.
+                if (failed) Info.Status = TaskStatus.Failed;
 
                 if (!AbortRequested)
                 {

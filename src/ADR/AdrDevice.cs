@@ -177,11 +177,13 @@ namespace Tormera.Devices.DataCollection.ADR
 #pragma warning disable
             TType result;
 #pragma warning restore
-            // Starts as the default for TType, which is what the caller gets when the cast fails.
+            // Starts as the default for TType, which is what the caller gets when the cast fails or
+            // no value is found.
             result = default(TType);
             try
             {
-                result = (TType) GetValue(parameterName);
+                var value = GetValue(parameterName);
+                if (value != null) result = (TType) value;
             }
             catch (InvalidCastException)
             {

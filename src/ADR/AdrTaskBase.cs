@@ -21,6 +21,7 @@ namespace Tormera.Devices.DataCollection.ADR
         protected abstract ILog Logger { get; }
 
         private ADRTaskState _taskState;
+        private readonly object _taskStateLock = new object();
         private readonly AutoResetEvent _waitingForTaskStateChange = new AutoResetEvent(false);
 
         protected ADRTaskState InternalTaskState
@@ -28,16 +29,19 @@ namespace Tormera.Devices.DataCollection.ADR
             get { return _taskState; }
             set
             {
-                // Repeated sets of the same state do not signal, so waiters only wake on a real
-                // change.
-                if (_taskState == value)
-                    return;
+                lock (_taskStateLock)
+                {
+                    // Repeated sets of the same state do not signal, so waiters only wake on a real
+                    // change.
+                    if (_taskState == value)
+                        return;
 
-                _taskState = value;
-                Logger.DebugFormat("{0} Task state is now {1}", GetType().Name, _taskState);
-                // Wakes SendMessageWaitForReplyWithTimeout immediately instead of at its next 500
-                // ms poll.
-                _waitingForTaskStateChange.Set();
+                    _taskState = value;
+                    Logger.DebugFormat("{0} Task state is now {1}", GetType().Name, _taskState);
+                    // Wakes SendMessageWaitForReplyWithTimeout immediately instead of at its next 500
+                    // ms poll.
+                    _waitingForTaskStateChange.Set();
+                }
             }
         }
 
@@ -186,6 +190,7 @@ namespace Tormera.Devices.DataCollection.ADR
                     break;
 
                 case ADRTaskState.WaitingForResponse:
+                case ADRTaskState.NoResponseRetryPending:
                 case ADRTaskState.NoResponse:
                     Info.Status = TaskStatus.Failed;
                     InternalTaskState = ADRTaskState.NoResponse;
@@ -238,9 +243,12 @@ namespace Tormera.Devices.DataCollection.ADR
         protected override void OnMessageTimeout()
         {
             // Only an attempt still waiting is moved to retry. A reply that arrived first is not
-            // overwritten.
-            if (InternalTaskState == ADRTaskState.WaitingForResponse)
-                InternalTaskState = ADRTaskState.NoResponseRetryPending;
+            // overwritten, even one that arrives on the listener's thread at the same moment.
+            lock (_taskStateLock)
+            {
+                if (InternalTaskState == ADRTaskState.WaitingForResponse)
+                    InternalTaskState = ADRTaskState.NoResponseRetryPending;
+            }
         }
 
         /// <summary>

@@ -125,9 +125,8 @@ namespace Tormera.Devices.DataCollection.ADR
             // Appends new bytes so that records split across reads are joined back together.
             _dataToProcess = _dataToProcess.Concat(data).ToArray();
             Int32 dataIndex = Array.FindIndex(_dataToProcess, delegate (Byte p) { return (p == Convert.ToByte('\n')); });
-            // The body runs even when no line feed is present, with dataIndex at -1. Then Take(0)
-            // produces an empty string that does not match.
-            do
+            // Each complete line is taken in turn; a partial record waits for its line feed.
+            while (dataIndex >= 0)
             {
                 // Includes the line feed, which the pattern needs because it ends in "\r\n".
                 String asString = Encoding.ASCII.GetString(_dataToProcess.Take(dataIndex + 1).ToArray());
@@ -208,7 +207,6 @@ namespace Tormera.Devices.DataCollection.ADR
                 }
                 dataIndex = Array.FindIndex(_dataToProcess, delegate (Byte p) { return (p == Convert.ToByte('\n')); });
             }
-            while (dataIndex > 0);
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Wheelbase is optional and unknown.")]

@@ -114,8 +114,8 @@ namespace Tormera.Devices.DataCollection.ADR
         /// </summary>
         public void StopMonitoring()
         {
-            // Does nothing unless StartMonitoring ran. The flag is never cleared, so a second stop
-            // resends the commands and tries to detach the handlers again.
+            // Does nothing unless StartMonitoring ran. The flag is cleared, so a second stop does
+            // nothing.
             if (_monitoringActive)
             {
                 try
@@ -139,6 +139,8 @@ namespace Tormera.Devices.DataCollection.ADR
                     Listener.OnMonitorResponse -= TurnOnIfNeeded;
                     Listener.OnVirtualKeyResponse -= TurnOffIfNeeded;
                 }
+
+                _monitoringActive = false;
             }
         }
 

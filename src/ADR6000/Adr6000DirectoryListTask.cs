@@ -111,10 +111,9 @@ namespace Tormera.Devices.DataCollection.ADR6000
                     // XmlException.
                     _myContext.SetValue("DirectoryRetrievedAt", timeRetrieved);
                 }
-                catch (XmlException exception)
+                catch (Exception exception) when (exception is XmlException || exception is FormatException || exception is OverflowException || exception is ArgumentException)
                 {
-                    // Only XML errors are caught here. A bad size, type or date attribute throws
-                    // out of the task instead.
+                    // A bad size, type or date attribute fails the listing the same way as bad XML.
                     _logger.Debug("Directory returned was not the correct format.", exception);
                     _logger.DebugFormat("Response to directory request was : {0}", directory);
                     Info.StatusText = ADR6000Resources.InvalidDirectory;

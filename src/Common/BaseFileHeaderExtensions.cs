@@ -87,7 +87,7 @@ namespace Tormera.Devices.DataCollection.Common
             }
             catch (Exception ex)
             {
-                Tormera.Core.Logging.GetLogger(typeof(BaseFileHeaderExtensions)).LogError("Error creating metadata provider. Some metadata may not be available.",ex);
+                Tormera.Core.Logging.GetLogger(typeof(BaseFileHeaderExtensions)).LogError(ex, "Error creating metadata provider. Some metadata may not be available.");
                 metadataProvider = new DefaultMetadataProvider();
             }
 
