@@ -38,8 +38,8 @@ namespace Tormera.Devices.DataCollection.ADR
         protected override void InternalTrigger(object commandParameters)
         {
             var time1 = _dateTime.Now;
-            var atci = new AdrGetTimeTask(Listener, Send) { Info = Info };
-            atci.Execute(this);
+            var getTimeTask = new AdrGetTimeTask(Listener, Send) { Info = Info };
+            getTimeTask.Execute(this);
             var time2 = _dateTime.Now;
 
             if (Info.Status == TaskStatus.Failed)
@@ -48,12 +48,12 @@ namespace Tormera.Devices.DataCollection.ADR
             // This is the round-trip time of the get. Half of it is added to the time the request
             // left, on the assumption that the reply was made half way through the session. For
             // example, a 200 ms round trip adds 100 ms.
-            var tick1COut = time2 - time1;
+            var roundTrip = time2 - time1;
             // We have 1 transmission side, so assume it was half the session time.
-            var timeDifference = time1.Subtract(atci.Time) + TimeSpan.FromTicks(tick1COut.Ticks / 2);
+            var timeDifference = time1.Subtract(getTimeTask.Time) + TimeSpan.FromTicks(roundTrip.Ticks / 2);
 
             // check if time is set.
-            var asti = new AdrSetThenGetObject(Listener, Send)
+            var setThenGetTask = new AdrSetThenGetObject(Listener, Send)
                            {
                                Info = Info,
                                Setting = _settingObject
@@ -61,7 +61,7 @@ namespace Tormera.Devices.DataCollection.ADR
             // The time is stamped right before sending. The same object receives the read-back
             // value, so _myTime afterwards holds what the recorder reports.
             _myTime.Time = _dateTime.Now;
-            asti.Execute(this);
+            setThenGetTask.Execute(this);
             var time3 = _dateTime.Now;
 
             // Result of get was OK
@@ -96,7 +96,7 @@ namespace Tormera.Devices.DataCollection.ADR
             {
                 // This is midnight starting the recorder's next day. ChangeTo applies the measured
                 // offset to that moment.
-                var scheduledTime = atci.Time.AddDays(1).Date;
+                var scheduledTime = getTimeTask.Time.AddDays(1).Date;
                 details.At = scheduledTime;
                 details.ChangeTo = scheduledTime.Add(timeDifference);
                 details.Active = true;
@@ -108,10 +108,10 @@ namespace Tormera.Devices.DataCollection.ADR
                                         [index] = details
                                     };
 
-                var ado = new AdrObjectId<SetupFileBaseIdentifier>(SetupFileBaseIdentifier.ScheduledTimeChange, new AdrObjectId<TriggerIdentifier>(TriggerIdentifier.NextDateTimeTriggerData, scheduled));
+                var timeChangeSetting = new AdrObjectId<SetupFileBaseIdentifier>(SetupFileBaseIdentifier.ScheduledTimeChange, new AdrObjectId<TriggerIdentifier>(TriggerIdentifier.NextDateTimeTriggerData, scheduled));
 
-                var atst = new AdrSetObjectTask(Listener, Send) { Info = Info, Setting = ado };
-                atst.Execute(this);
+                var setTask = new AdrSetObjectTask(Listener, Send) { Info = Info, Setting = timeChangeSetting };
+                setTask.Execute(this);
                 if (Info.Status == TaskStatus.Completed)
                 {
                     SynchronizationResult = TimeSynchronizationResult.TimeAdjustmentAcceptedButDeferred;
@@ -132,10 +132,10 @@ namespace Tormera.Devices.DataCollection.ADR
                 [i] = empty
             };
 
-            var ado = new AdrObjectId<SetupFileBaseIdentifier>(SetupFileBaseIdentifier.ScheduledTimeChange, new AdrObjectId<TriggerIdentifier>(TriggerIdentifier.NextDateTimeTriggerData, scheduled));
+            var timeChangeSetting = new AdrObjectId<SetupFileBaseIdentifier>(SetupFileBaseIdentifier.ScheduledTimeChange, new AdrObjectId<TriggerIdentifier>(TriggerIdentifier.NextDateTimeTriggerData, scheduled));
 
-            var atci = new AdrGetObjectTask(Listener, Send) { Info = Info, Setting = ado };
-             atci.Execute(this);    
+            var getTask = new AdrGetObjectTask(Listener, Send) { Info = Info, Setting = timeChangeSetting };
+             getTask.Execute(this);    
             return empty;
         }
 

@@ -45,7 +45,7 @@ namespace Tormera.Devices.DataCollection.EventRecorder
             
             // The round trip of the read; half of it is taken as the one-way delay. For example, a
             // 400 ms read adds 200 ms.
-            var timeToSetTheSetting = endTime - startTime;
+            var roundTrip = endTime - startTime;
 
             // Set our time, including half time to get setting.
             var adrSetThenGetObject = new AdrSetThenGetObject(Listener, Send)
@@ -54,7 +54,7 @@ namespace Tormera.Devices.DataCollection.EventRecorder
                 Setting = _settingObject
             };
             // The time is set just before sending so the delay allowance stays accurate.
-            _myTime.Time = _dateTime.UtcNow.Add(TimeSpan.FromTicks(timeToSetTheSetting.Ticks / 2));
+            _myTime.Time = _dateTime.UtcNow.Add(TimeSpan.FromTicks(roundTrip.Ticks / 2));
 
             adrSetThenGetObject.Execute(this);
             var timeSet = _dateTime.UtcNow;
@@ -63,16 +63,16 @@ namespace Tormera.Devices.DataCollection.EventRecorder
             {
                 // _myTime holds the device's read-back time, compared with local UTC taken just
                 // after the reply.
-                var descrepancy  = _myTime.Time.Subtract(timeSet);
+                var discrepancy  = _myTime.Time.Subtract(timeSet);
                 // If the difference is too large, SynchronizationResult stays unset even though
                 // the task succeeded.
-                if (Math.Abs(descrepancy.TotalSeconds) <= MaximumTimeDifferenceAfterChange)
+                if (Math.Abs(discrepancy.TotalSeconds) <= MaximumTimeDifferenceAfterChange)
                 {
                     SynchronizationResult = TimeSynchronizationResult.TimeAdjustmentAccepted;
                 }
                 else
                 {
-                    _logger.DebugFormat("Time difference (in seconds) after time adjustment exceeds maximum difference of {1}: {0}", descrepancy.TotalSeconds, MaximumTimeDifferenceAfterChange);
+                    _logger.DebugFormat("Time difference (in seconds) after time adjustment exceeds maximum difference of {1}: {0}", discrepancy.TotalSeconds, MaximumTimeDifferenceAfterChange);
                 }
             }
 
