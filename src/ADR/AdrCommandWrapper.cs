@@ -108,7 +108,7 @@ namespace Tormera.Devices.DataCollection.ADR
             if (commandWrapper.FirstIndex != -1)
             {
                 commandWrapper.ResultCode = AdrCommandWrapper.ResultCodes.Incomplete;
-                var offset = commandWrapper.FirstIndex + 1;
+                var offset = commandWrapper.FirstIndex + AdrProtocolConstants.CommandCharOffset;
                 if (dataLength > offset)
                 {
                     string adrCommand = System.Text.Encoding.ASCII.GetString(data, offset, 1);
@@ -121,7 +121,7 @@ namespace Tormera.Devices.DataCollection.ADR
                     }
                     commandWrapper.Command = adrCommand;
                 }
-                offset = commandWrapper.FirstIndex + 2;
+                offset = commandWrapper.FirstIndex + AdrProtocolConstants.MessageLengthOffset;
                 if (dataLength > offset + 1)
                 {
                     commandWrapper.DataLength = data.ToUInt16(offset);
@@ -133,12 +133,12 @@ namespace Tormera.Devices.DataCollection.ADR
                         return commandWrapper;
                     }
                 }
-                offset = commandWrapper.FirstIndex + 4;
+                offset = commandWrapper.FirstIndex + AdrProtocolConstants.MessageCommunicationIdOffset;
                 if (dataLength > offset + 1)
                 {
-                    commandWrapper.UnitCommId = (int) data.ToUInt16(offset);
+                    commandWrapper.UnitCommId = data.ToUInt16(offset);
                 }
-                offset = commandWrapper.FirstIndex + 6;
+                offset = commandWrapper.FirstIndex + AdrProtocolConstants.MessageDataOffset;
                 // Data is copied only when the whole payload has arrived; otherwise Data stays
                 // null while DataLength keeps the decoded value.
                 if (commandWrapper.DataLength > 0 && dataLength >= offset + commandWrapper.DataLength)
@@ -146,7 +146,7 @@ namespace Tormera.Devices.DataCollection.ADR
                     commandWrapper.Data = new byte[commandWrapper.DataLength];
                     Array.Copy(data, offset, commandWrapper.Data, 0, commandWrapper.DataLength);
                 }
-                offset = commandWrapper.FirstIndex + 6 + commandWrapper.DataLength;
+                offset = commandWrapper.FirstIndex + AdrProtocolConstants.MessageDataOffset + commandWrapper.DataLength;
                 // Example: start at 0 with a 3-byte payload puts the CRC at bytes 9 and 10, so
                 // LastIndex is 10 and 11 bytes are checked.
                 if (dataLength > offset + 1)
@@ -168,7 +168,7 @@ namespace Tormera.Devices.DataCollection.ADR
                                             commandWrapper.Crc);
                         _logger.DebugFormat("Decoded values: Command = {0}, Length = {1}, CommId = {2}", commandWrapper.Command, commandWrapper.DataLength, commandWrapper.UnitCommId);
                         _logger.DebugFormat("Raw message data: {0}", data.Skip(commandWrapper.FirstIndex)
-                            .Take(commandWrapper.DataLength + 8).ToHexString());
+                            .Take(commandWrapper.DataLength + AdrProtocolConstants.MinimumMessageLength).ToHexString());
                     }
                 }
                 // Unit id 0 is rejected even when the CRC is correct; the upper bound cannot be

@@ -38,24 +38,24 @@ namespace Tormera.Devices.DataCollection.ADR
 
         public void AddCRCToMessage(byte[] data)
         {
-            var length = data[2] + (data[3] << 8); // total message length
+            var length = data[2] + (data[3] << 8); // payload length
 
             // Only the payload after the 6-byte header is covered by the CRC; the checksum is
             // written into the last two bytes of data.
-            var dataBytes = data.Skip(6).Take(length).ToArray();
+            var dataBytes = data.Skip(AdrProtocolConstants.MessageDataOffset).Take(length).ToArray();
             ushort crc = GetCrc(dataBytes, (length));
             crc.CopyToByteArray(data, (data.Length - 2));
         }
 
         public bool ValidateMessageCRC(byte[] data)
         {
-            var length = data[2] + (data[3] << 8); // total message length(- crc, which is 2 bytes):
+            var length = data[2] + (data[3] << 8); // payload length (without the 2-byte crc)
 
             // Including the two received CRC bytes in the calculation gives 0 for an intact
             // message, so a zero result means valid.
             length += 2;
 
-            var dataBytes = data.Skip(6).Take(length).ToArray();
+            var dataBytes = data.Skip(AdrProtocolConstants.MessageDataOffset).Take(length).ToArray();
 
             ushort crc = GetCrc(dataBytes, (dataBytes.GetLength(0)));
 

@@ -8,7 +8,6 @@ using Tormera.Common;
 using Tormera.Devices.DataCollection.Common;
 using Tormera.Protocol;
 using Tormera.Devices.DataCollection.ADR.Setup;
-using Event = System.EventArgs;
 
 namespace Tormera.Devices.DataCollection.ADR {
     /// <summary>
@@ -557,7 +556,7 @@ namespace Tormera.Devices.DataCollection.ADR {
             } else { // a message with setup object data
                 SetupObjectLengthHandler parser = new SetupObjectLengthHandler();
                 // The encoded data size is read starting at offset 2.
-                int dataSize = (int) parser.ReadLength(data, 2);
+                int dataSize = parser.ReadLength(data, 2);
                 // time to validate that the message length matches the expected length of the data contained in the message
                 const int DATASIZE_LENGTH = 2;
                 // The payload must be exactly two leading bytes, plus the bytes used to encode the
@@ -607,11 +606,11 @@ namespace Tormera.Devices.DataCollection.ADR {
                         var hexBinary = new System.Runtime.Remoting.Metadata.W3cXsd2001.SoapHexBinary(entryData);
                         _logger.Debug("Invalid directory entry returned.", exception);
                         _logger.DebugFormat("Directory data returned does not represent a valid directory entry. (Data : {0})", hexBinary);
-                        OnBadDirectoryEntry.Raise(this, Event.Empty, true);
+                        OnBadDirectoryEntry.Raise(this, System.EventArgs.Empty, true);
                     }
                 }
             } else if (dataLength == 0) {
-                OnEndOfDirectory.Raise(this, Event.Empty, true);
+                OnEndOfDirectory.Raise(this, System.EventArgs.Empty, true);
             }
         }
 
@@ -684,7 +683,7 @@ namespace Tormera.Devices.DataCollection.ADR {
             // The value is a 16-bit word at offset 2. With only 2 or 3 bytes there is no value,
             // and 0 stands in until a case checks hasValue.
             bool hasValue = dataLength >= 4;
-            ushort rawData = hasValue ? commandData.ToUInt16(2, 2) : (ushort) 0;
+            ushort rawValue = hasValue ? commandData.ToUInt16(2, 2) : (ushort) 0;
 
             switch (id) {
 
@@ -717,7 +716,7 @@ namespace Tormera.Devices.DataCollection.ADR {
                         break;
                     }
                     // Current values are passed on without scaling.
-                    var realVal = (double) rawData;
+                    var realVal = (double) rawValue;
                     RaiseDataSettingEvent(realVal, id);
                     break;
                 case ReadDataSetting.BatteryVoltage:
@@ -730,7 +729,7 @@ namespace Tormera.Devices.DataCollection.ADR {
                     }
                     // Voltage and ADC values are in hundredths. For example, a raw value of 1250
                     // becomes 12.50.
-                    realVal = rawData / 100.0;
+                    realVal = rawValue / 100.0;
                     RaiseDataSettingEvent(realVal, id);
                     break;
                 case ReadDataSetting.Temperature:
@@ -739,7 +738,7 @@ namespace Tormera.Devices.DataCollection.ADR {
                         break;
                     }
                     // Temperature is in tenths. For example, a raw value of 235 becomes 23.5.
-                    realVal = rawData / 10.0;
+                    realVal = rawValue / 10.0;
                     RaiseDataSettingEvent(realVal, id);
                     break;
                 default:
@@ -755,7 +754,7 @@ namespace Tormera.Devices.DataCollection.ADR {
         /// <param name="dataLength">Length of command data</param>
         /// <param name="comId">ID of the virtual device                                              //Apollo+</param>
         private void DecodeCommunicationsOff(byte[] commandData, int dataLength, long comId) {
-            OnCommunicationsClosed.Raise(this, Event.Empty, true);
+            OnCommunicationsClosed.Raise(this, System.EventArgs.Empty, true);
         }
 
         /// <summary>
@@ -954,16 +953,16 @@ namespace Tormera.Devices.DataCollection.ADR {
                         // The payload is an 8-byte header followed by 5 bytes per event. For
                         // example, 3 events need 8 + 15 = 23 bytes, and any other length is
                         // rejected.
-                        var validLength = 8 + 5 * numberOfEvents;
+                        var validLength = 8 + RawEvent.DataLength * numberOfEvents;
                         if (dataLength != validLength) {
-                            _logger.ErrorFormat(CommonResources.EventDataSizeInvalid, numberOfEvents, 5, validLength, dataLength);
+                            _logger.ErrorFormat(CommonResources.EventDataSizeInvalid, numberOfEvents, RawEvent.DataLength, validLength, dataLength);
                         } else {
                             // The 4-byte value at offset 2 becomes the block's Offset.
                             var eventArgs = new SensorEventArguments(commandData.ToInt32(2, 4));
                             // Each event is copied out as its own 5-byte array so it does not
                             // share the receive buffer.
-                            for (int i = 8; i < dataLength; i += 5) {
-                                eventArgs.Add(new RawEvent(new ArraySegment<byte>(commandData, i, 5).ToArray()));
+                            for (int i = 8; i < dataLength; i += RawEvent.DataLength) {
+                                eventArgs.Add(new RawEvent(new ArraySegment<byte>(commandData, i, RawEvent.DataLength).ToArray()));
                             }
                             if (Tormera.Protocol.Properties.Settings.Default.VerboseCommunicationsDump)
                                 _logger.DebugFormat("Event recorder event block at {0} ({1} events)",
