@@ -28,13 +28,13 @@ namespace Tormera.Devices.DataCollection.ADR
 
         protected override void InternalTrigger(object commandParameters)
         {
-            foreach (var files in FilesToClose)
+            foreach (var file in FilesToClose)
             {
-                _logger.DebugFormat("Attempting to close file {0} on media {1}", files.FileName, files.MediaName);
-                var filename = files.FileName;
+                _logger.DebugFormat("Attempting to close file {0} on media {1}", file.FileName, file.MediaName);
+                var filename = file.FileName;
                 // File names longer than 34 bytes are cut to 34 so they fit after the five header
                 // bytes in the 39-byte request; shorter names leave the remaining bytes zero.
-                var length = filename.Length < 34 ? filename.Length : 34;
+                var length = filename.Length < Constants.MAX_FILENAME_LEN ? filename.Length : Constants.MAX_FILENAME_LEN;
                 var requestBytes = new byte[39];
                 requestBytes[0] = 0x0d;
                 requestBytes[1] = 0x25;
@@ -42,7 +42,7 @@ namespace Tormera.Devices.DataCollection.ADR
                 requestBytes[3] = 0x23;
                 // MediaName must parse as a number from 0 to 255, or Convert.ToByte throws and the
                 // remaining files are not attempted.
-                requestBytes[4] = System.Convert.ToByte(files.MediaName);
+                requestBytes[4] = System.Convert.ToByte(file.MediaName);
 
                 System.Text.Encoding.ASCII.GetBytes(filename, 0, length, requestBytes, 5);
 
@@ -57,7 +57,7 @@ namespace Tormera.Devices.DataCollection.ADR
                 if (ParentProtocolTask == null)
                 {
                     Info.Done = true;
-                    FileClosed(files);
+                    FileClosed(file);
                 }
             }
             // Raised even when FilesToClose is empty, so listeners always get a completion signal.

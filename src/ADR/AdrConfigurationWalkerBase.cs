@@ -95,15 +95,15 @@ namespace Tormera.Devices.DataCollection.ADR
             // Enum values are assumed to be contiguous: Enum.Parse of a missing number still
             // yields a cast value, and looking it up in CollectionObject may fail.
             var nextKey = (TEnum)Enum.Parse(typeof(TEnum), nextKeyAsInt.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            // This flag is false exactly when an override was used, so the log reads inverted.
-            var useCustomNextStep = true;
+            // False exactly when an override was used; the log below labels it "Custom next step".
+            var isStandardNextStep = true;
             var nextStep = StandardNextStep(nextKey, nextKeyAsInt);
             if (_nextStepOverride.ContainsKey(nextKey))
             {
                 nextStep = _nextStepOverride[nextKey](previousStep);
-                useCustomNextStep = false;
+                isStandardNextStep = false;
             }
-            _logger.DebugFormat("Next configuration step is {0}. Custom next step : {1}", nextKey, useCustomNextStep);
+            _logger.DebugFormat("Next configuration step is {0}. Custom next step : {1}", nextKey, isStandardNextStep);
             return nextStep;
         }
 

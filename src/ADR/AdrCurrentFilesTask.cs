@@ -298,7 +298,7 @@ namespace Tormera.Devices.DataCollection.ADR
 
                 // Only entries exactly 75 bytes long (0x4B) are forwarded; other lengths are
                 // dropped, but the response still counts as received.
-                if (length == (0x04 * 0x10) + 11)
+                if (length == Constants.DIRECTORY_ENTRY_SIZE)
                 {
                     byte[] dirEntryData = new byte[length];
                     Array.Copy(data.Value, 4, dirEntryData, 0, length);

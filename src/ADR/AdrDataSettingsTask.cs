@@ -314,9 +314,7 @@ namespace Tormera.Devices.DataCollection.ADR
         private string GetDataString(ReadDataSetting eType)
         {
             // Settings without a label still show something readable.
-            var result = _stringLookup.ContainsKey(eType) ? _stringLookup[eType].ToString() : eType.ToString();
-
-            return result;
+            return _stringLookup.ContainsKey(eType) ? _stringLookup[eType] : eType.ToString();
         }
 
         /// <summary>

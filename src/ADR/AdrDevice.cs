@@ -212,8 +212,7 @@ namespace Tormera.Devices.DataCollection.ADR
         public override IDeviceController GetGuiController(string guiElementName)
         {
             // TryGetInstance yields null when no controller is registered under that name.
-            DeviceControllerBase<AdrDevice> result = ObjectFactory.TryGetInstance<DeviceControllerBase<AdrDevice>>(guiElementName);
-            return result;
+            return ObjectFactory.TryGetInstance<DeviceControllerBase<AdrDevice>>(guiElementName);
         }
 
         protected internal override IEnumerable<KeyValuePair<int, ArrayDetails>> ArrayDetails()

@@ -40,10 +40,10 @@ namespace Tormera.Devices.DataCollection.ADR
             // sets it, and moves the subscription to the new configuration.
             _studyConfigurationInitialized = true;
 
-            // Plain cast: if the setup type stops implementing IRaisesChanged, t is null and the
+            // Plain cast: if the setup type stops implementing IRaisesChanged, raisesChanged is null and the
             // next line throws.
-            var t = _studyConfiguration as IRaisesChanged;
-            t.Changed += StudyConfigurationChanged;
+            var raisesChanged = _studyConfiguration as IRaisesChanged;
+            raisesChanged.Changed += StudyConfigurationChanged;
         }
 
         private void StudyConfigurationChanged(object sender, SettingChangeEventArgs e)
@@ -112,7 +112,7 @@ namespace Tormera.Devices.DataCollection.ADR
                 if (_studyConfiguration is IRaisesChanged replaced) replaced.Changed -= StudyConfigurationChanged;
                 _studyConfiguration = value;
                 _studyConfigurationInitialized = true;
-                if (value is IRaisesChanged t) t.Changed += StudyConfigurationChanged;
+                if (value is IRaisesChanged added) added.Changed += StudyConfigurationChanged;
             }
         }
 
@@ -140,15 +140,15 @@ namespace Tormera.Devices.DataCollection.ADR
                     break;
 
                 case AdrSetupFileTagName:
-                    var ss = StudyConfiguration as IXmlConvertible;
+                    var xmlConvertible = StudyConfiguration as IXmlConvertible;
                     var doc = new XmlDocument();
-                    var ele = doc.CreateElement(AdrSetupFileTagName);
+                    var element = doc.CreateElement(AdrSetupFileTagName);
                     // The saved value is the setup file's inner XML; it is re-wrapped in an
                     // element so FromXmlElement receives the same shape ToXmlElement produced.
-                    ele.InnerXml = newValue;
+                    element.InnerXml = newValue;
                     // A configuration without IXmlConvertible silently ignores the value but still
                     // reports success.
-                    ss?.FromXmlElement(ele);
+                    xmlConvertible?.FromXmlElement(element);
                     break;
 
                 default:
@@ -210,23 +210,23 @@ namespace Tormera.Devices.DataCollection.ADR
         /// <inheritdoc />
         public override XmlElement ToXmlElement(XmlDocument document)
         {
-            var ele = document.CreateElement(DeviceSettingsTagName);
+            var element = document.CreateElement(DeviceSettingsTagName);
 
-            var idele = document.CreateElement(ComIdTagName);
+            var childElement = document.CreateElement(ComIdTagName);
             // Invariant culture keeps the number parseable by SetSingleValue under any locale.
-            idele.InnerText = _comId.ToString(CultureInfo.InvariantCulture);
-            ele.AppendChild(idele);
+            childElement.InnerText = _comId.ToString(CultureInfo.InvariantCulture);
+            element.AppendChild(childElement);
 
             // Reads the field instead of the property so saving does not create a default setup.
             // An untouched configuration is left out of the XML.
-            var s = _studyConfiguration as IXmlConvertible;
-            if (s != null)
+            var xmlConvertible = _studyConfiguration as IXmlConvertible;
+            if (xmlConvertible != null)
             {
-                idele = s.ToXmlElement(document);
-                ele.AppendChild(idele);
+                childElement = xmlConvertible.ToXmlElement(document);
+                element.AppendChild(childElement);
             }
 
-            return ele;
+            return element;
         }
     }
 }

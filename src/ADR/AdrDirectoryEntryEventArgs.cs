@@ -124,7 +124,7 @@ namespace Tormera.Devices.DataCollection.ADR
             FileTimeStamp = new DateTime(year, month, day, hour, min, seconds);
 
             // File Attributes
-            SetFileAttrbutes(data);
+            SetFileAttributes(data);
 
             // What is file status
             IsNew = CheckIsNew(_mFileAttributes);
@@ -177,7 +177,7 @@ namespace Tormera.Devices.DataCollection.ADR
         /// Each attribute has its own byte at offsets 46, 47 and 48, rather than a bit within one
         /// flag word.
         /// </summary>
-        private void SetFileAttrbutes(byte[] data)
+        private void SetFileAttributes(byte[] data)
         {
             _mFileAttributes = FileAttribute.None;
             if (ValueRepresentsAttributeSet(data[AttribOffset]))

@@ -92,8 +92,8 @@ namespace Tormera.Devices.DataCollection.ADR
 				case ADRTaskState.NoResponseRetryPending:
 				case ADRTaskState.NoResponse:
 					Info.Status = TaskStatus.Fail;
-					MonitorCommandEventHandler result = OnMonitorResponse;
-					if (result != null) result(this, ResponseState.NoResponse);
+					MonitorCommandEventHandler handler = OnMonitorResponse;
+					if (handler != null) handler(this, ResponseState.NoResponse);
 					InternalTaskState = ADRTaskState.NoResponse;
 					break;
 				default:
@@ -122,15 +122,15 @@ namespace Tormera.Devices.DataCollection.ADR
 
 		private void m_oListener_OnMonitorResponse(object sender, CommunicationEventArgs e)
 		{
-			MonitorCommandEventHandler result = OnMonitorResponse;
-			if (result != null) result(this, ResponseState.Ack);
+			MonitorCommandEventHandler handler = OnMonitorResponse;
+			if (handler != null) handler(this, ResponseState.Ack);
 			InternalTaskState = ADRTaskState.ResponseReceived;
 		}
 
 		private void m_oListener_OnNegack(object sender, CommunicationEventArgs e)
 		{
-			MonitorCommandEventHandler result = OnMonitorResponse;
-			if (result != null) result(this, ResponseState.Negack);
+			MonitorCommandEventHandler handler = OnMonitorResponse;
+			if (handler != null) handler(this, ResponseState.Negack);
 			InternalTaskState = ADRTaskState.NegackReceived;
 		}
 	}

@@ -19,11 +19,11 @@ namespace Tormera.Devices.DataCollection.ADR
 			var retVal = new List<byte>();
 			foreach (KeyValuePair<int, IAdrObject> pair in _contents)
 			{
-				byte[] obj = pair.Value.GetEncodedValue();
+				byte[] encodedValue = pair.Value.GetEncodedValue();
 				// Convert.ToByte throws OverflowException for keys outside 0 to 255.
 				retVal.Add(Convert.ToByte(pair.Key));
-				retVal.AddRange(lengthHandler.Length(obj.Length));
-				retVal.AddRange(obj);
+				retVal.AddRange(lengthHandler.Length(encodedValue.Length));
+				retVal.AddRange(encodedValue);
 			}
 			return retVal.ToArray();
 		}
@@ -51,10 +51,10 @@ namespace Tormera.Devices.DataCollection.ADR
 				int key = data[counter];
 				int length = lengthHandler.ReadLength(data, counter + 1);
 				int headerLength = 1 + lengthHandler.EncodedLength(length);
-				byte[] info = data.Skip(counter + headerLength).Take(length).ToArray();
+				byte[] childValue = data.Skip(counter + headerLength).Take(length).ToArray();
 				if (_contents.ContainsKey(key))
 				{
-					_contents[key].DecodeValue(info);	
+					_contents[key].DecodeValue(childValue);	
 				}
 				counter += headerLength + length;
 			}

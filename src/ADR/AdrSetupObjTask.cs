@@ -124,7 +124,7 @@ namespace Tormera.Devices.DataCollection.ADR
             int tryCount = 1;
             // One first attempt plus MessageRetries retries. With the default of 2 retries there
             // are 3 tries at 33% each, and progress is forced to 100 afterwards.
-            int maxTries = ((int)this.MessageRetries + 1 );
+            int maxTries = (this.MessageRetries + 1 );
             byte percentage = (byte)(100 / maxTries);
 
             InternalTaskState = ADRTaskState.WaitingForResponse;
@@ -194,8 +194,8 @@ namespace Tormera.Devices.DataCollection.ADR
             {
                 this.Info.Done = true;
             }
-            var znop = Environment.TickCount;
-            var delta = znop - start;
+            var stop = Environment.TickCount;
+            var delta = stop - start;
             _logger.DebugFormat("AdrSetupObjTask.InternalTrigger took {0} milliseconds.", delta);
         }
 
@@ -207,7 +207,7 @@ namespace Tormera.Devices.DataCollection.ADR
                 {
                     // The hex dump is built only when debug logging is on, because formatting
                     // every byte costs time.
-                    IEnumerable<string> hexbytelist = _mBObjectData.Cast<byte>().Select(d => string.Format("{0:X2}", d));
+                    IEnumerable<string> hexbytelist = _mBObjectData.Select(d => string.Format("{0:X2}", d));
                     _logger.DebugFormat("PerformSend({0},{1})", string.Join(",", hexbytelist.ToArray()), _mEDir);
                 }
                 catch (Exception x)
@@ -216,7 +216,6 @@ namespace Tormera.Devices.DataCollection.ADR
                 }
             }
 
-            var hexlist = string.Join("", _mBObjectData.Select(b => string.Format("0x{0:X2}, ", b)));
             this.Send.SendSetupObject(this._mBObjectData, this._mEDir);
         }
 

@@ -58,8 +58,8 @@ namespace Tormera.Devices.DataCollection.ADR
 
             Info = new TaskInfo();
             //Common.Task constructor as well as these, has defaults so.
-            MessageRetries = 2;
-            MessageTimeout = 6; // seconds
+            MessageRetries = (int) CommDefaults.Retries;
+            MessageTimeout = (int) CommDefaults.Timeout; // seconds
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace Tormera.Devices.DataCollection.ADR
             var start = System.Environment.TickCount;
             int tryCount = 1;
 
-            int maxTries = (int)this.MessageRetries + 1;
+            int maxTries = this.MessageRetries + 1;
             // Integer division leaves remainders unaccounted for, which is why progress is set to
             // 100 after the loop.
             byte percentage = (byte)(100 / maxTries);

@@ -21,11 +21,11 @@ namespace Tormera.Devices.DataCollection.ADR
 
                 // Each entry is encoded as a one-byte index, then the length field, then the
                 // value. An index above 255 throws OverflowException.
-                foreach ( var decoy in _contents )
+                foreach ( var entry in _contents )
                 {
-                    var bytes = decoy.Value.GetEncodedValue();
+                    var bytes = entry.Value.GetEncodedValue();
 
-                    data.Add( Convert.ToByte( decoy.Key) );
+                    data.Add( Convert.ToByte( entry.Key) );
                     data.AddRange(lenHelper.Length(bytes.Length));
                     data.AddRange(bytes);
                 }

@@ -41,8 +41,8 @@ namespace Tormera.Devices.DataCollection.ADR
             Int32 array = 1;
             if (previousStep.ObjectId.GetId().StartsWith("ArraySettings.ArraySensorIdMapping."))
             {
-                var startOfArrayId = previousStep.ObjectId.GetId().Split('.').Last();
-                array = Int32.Parse(startOfArrayId, CultureInfo.InvariantCulture) + 1;
+                var previousArrayId = previousStep.ObjectId.GetId().Split('.').Last();
+                array = Int32.Parse(previousArrayId, CultureInfo.InvariantCulture) + 1;
                 // Returning null ends the mapping walk after the last active array.
                 if (array > CollectionObject.ActiveArrayCount)  return null;
             }
