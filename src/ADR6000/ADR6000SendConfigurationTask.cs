@@ -50,9 +50,8 @@ namespace Tormera.Devices.DataCollection.ADR6000
 
         protected override void InternalTrigger(object commandParameters)
         {
-            var context = _context;
-            var connection = context.GetValue("HttpTransfer") as IHttpTransfer;
-            var pendingUrl = $"http://{_context.GetValue("DeviceName")}/configuration/pending";
+            var connection = _context.GetValue("HttpTransfer") as IHttpTransfer;
+            var url = $"http://{_context.GetValue("DeviceName")}/configuration/pending";
 
             if (connection != null)
             {
@@ -62,7 +61,7 @@ namespace Tormera.Devices.DataCollection.ADR6000
                 {
                     var path = System.IO.Path.Combine(temporaryDirectory.Path, _settings.Filename);
                     _settings.GenerateConfigurationPackage(path);
-                    var result = connection.UploadFile(pendingUrl, "file_name", path);
+                    var result = connection.UploadFile(url, "file_name", path);
                     // A non-OK upload is reported as firmware older than 6.4, and activation is
                     // then skipped.
                     if (result.Response != HttpProtocolResponse.OK)
@@ -77,11 +76,11 @@ namespace Tormera.Devices.DataCollection.ADR6000
                     {
                         if (_activateAfterSending)
                         {
-                            pendingUrl =
+                            url =
                                 $"http://{_context.GetValue("DeviceName")}/configuration/pending/activate";
                             // Activation is requested by a GET on the activate url once the upload
                             // has succeeded.
-                            var response = connection.RetrieveUrlByHttp(pendingUrl);
+                            var response = connection.RetrieveUrlByHttp(url);
                             if (response.Response != HttpProtocolResponse.OK)
                             {
                                 Info.Status = TaskStatus.Failed;

@@ -42,26 +42,25 @@ namespace Tormera.Devices.DataCollection.ADR6000
                     commandParameters?.GetType()?.Name, nameof(commandParameters));
             }
 
-            var context = _myContext;
-            var connection = context.GetValue("HttpTransfer") as IHttpTransfer;
+            var connection = _myContext.GetValue("HttpTransfer") as IHttpTransfer;
             var url = $"http://{_myContext.GetValue("DeviceName")}/data";
             // The stored "CollectFilesSince" value is read with the invariant culture, so it
             // parses the same way whatever the PC locale is.
             var considerAllNewIfLaterThan = Convert.ToDateTime(_myContext.GetValue("CollectFilesSince"), CultureInfo.InvariantCulture);
             // Two cut-offs are kept. considerAllNewIfLaterThan decides IsNew, while
-            // fileCollectOlderThan decides whether an entry is reported at all.
-            var fileCollectOlderThan = considerAllNewIfLaterThan;
+            // collectIfLaterThan decides whether an entry is reported at all.
+            var collectIfLaterThan = considerAllNewIfLaterThan;
 
             if ((SelectedFileAttributes & FileAttributeFlag.Old) != 0)
             {
                 // When old files are selected, MinValue as the cut-off lets every dated entry
                 // through. IsNew is still judged against the stored time.
-                fileCollectOlderThan = DateTime.MinValue;
+                collectIfLaterThan = DateTime.MinValue;
                 RaiseStatusUpdate(ADR6000Resources.RequestingAll);
             }
             else
             {
-                RaiseStatusUpdate(string.Format(ADR6000Resources.RequestingFilesSince, fileCollectOlderThan));
+                RaiseStatusUpdate(string.Format(ADR6000Resources.RequestingFilesSince, collectIfLaterThan));
             }
             
             if (connection != null)
@@ -91,7 +90,7 @@ namespace Tormera.Devices.DataCollection.ADR6000
                                 {
                                     // The comparison is strict: a file stamped exactly at the
                                     // cut-off is skipped as too old.
-                                    if (directoryEntry.FileTimeStamp > fileCollectOlderThan)
+                                    if (directoryEntry.FileTimeStamp > collectIfLaterThan)
                                     {
                                         OnDirectoryEntry(this, directoryEntry);
                                     }
@@ -144,7 +143,7 @@ namespace Tormera.Devices.DataCollection.ADR6000
         {
             var name = string.Empty;
             long size = 0;
-            var flag = FileTypeFlag.Other;
+            var fileType = FileTypeFlag.Other;
             DateTime dateModified = default(DateTime);
 
             foreach (XmlAttribute attribute in node.Attributes)
@@ -160,7 +159,7 @@ namespace Tormera.Devices.DataCollection.ADR6000
                     case "type":
                         // Parsing is case-insensitive, so "Log" and "log" give the same flag. A
                         // name that is not in the enum throws ArgumentException.
-                        flag = (FileTypeFlag) Enum.Parse(typeof (FileTypeFlag), attribute.InnerText, true);
+                        fileType = (FileTypeFlag) Enum.Parse(typeof (FileTypeFlag), attribute.InnerText, true);
                         break;
                     case "modified":
                         dateModified = DateTime.Parse(attribute.InnerText, CultureInfo.InvariantCulture);
@@ -173,12 +172,12 @@ namespace Tormera.Devices.DataCollection.ADR6000
 
             // When the device sends no usable type, the type is guessed from the file extension in
             // the url.
-            if (flag == FileTypeFlag.Other)
+            if (fileType == FileTypeFlag.Other)
             {
-                flag = DetermineFileTypeFromUrl(name);
+                fileType = DetermineFileTypeFromUrl(name);
             }
 
-            var result = new Adr6000DirectoryEntryEventArgs(name, size, flag, dateModified);
+            var result = new Adr6000DirectoryEntryEventArgs(name, size, fileType, dateModified);
             // A file flagged as current always counts as new, whatever its timestamp.
             if (dateModified > considerNewIfLaterThan || result.IsCurrent) result.IsNew = true;
             return result;

@@ -37,14 +37,14 @@ namespace Tormera.Devices.DataCollection.ADR6000
                     // The package is read from the raw bytes (DataB), not from the text form of
                     // the response.
                     var stream = new MemoryStream(result.DataB);
-                    var deviceSettings = new ADR6000ConfigurationPackage();
-                    if (deviceSettings.ReadConfigurationPackage(stream))
+                    var package = new ADR6000ConfigurationPackage();
+                    if (package.ReadConfigurationPackage(stream))
                     {
                         // _device is checked for null here, but it was already dereferenced when
                         // the url was built, and the Settings getter reads it too.
                         if (_device != null)
                         {
-                            _device.DeviceSettings.ConfigurationPackage = deviceSettings;
+                            _device.DeviceSettings.ConfigurationPackage = package;
                         }
 
                         Info.Status = TaskStatus.Completed;

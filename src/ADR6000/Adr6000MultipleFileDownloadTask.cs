@@ -34,9 +34,8 @@ namespace Tormera.Devices.DataCollection.ADR6000
             // the watermark only past what is stored.
             var considerAllNewIfLaterThan = Convert.ToDateTime(_myContext.GetValue("CollectFilesSince"), CultureInfo.InvariantCulture);
 
-            var context = _myContext;
-            var connection = context.GetValue("HttpTransfer") as IHttpTransfer;
-            var deviceName = context.GetValue("DeviceName").ToString();
+            var connection = _myContext.GetValue("HttpTransfer") as IHttpTransfer;
+            var deviceName = _myContext.GetValue("DeviceName").ToString();
 
             if (Files != null)
             {
@@ -127,13 +126,13 @@ namespace Tormera.Devices.DataCollection.ADR6000
                 byte[] data;
                 // The provider is set up for two progress levels, matching the level-2 per-file
                 // updates below.
-                var sense = new SimpleProgressProvider(2);
+                var progress = new SimpleProgressProvider(2);
 
                 try
                 {
-                    sense.OnProgressUpdate += RaiseProgressUpdate;
+                    progress.OnProgressUpdate += RaiseProgressUpdate;
                     var description = string.Format(CultureInfo.CurrentCulture, Common.CommonResources.Downloading, file.FileName);
-                    var result = connection.RetrieveUrlByHttp(url, sense, description);
+                    var result = connection.RetrieveUrlByHttp(url, progress, description);
                     data = result.DataB;
                 }
                 catch (Exception exception)
@@ -145,7 +144,7 @@ namespace Tormera.Devices.DataCollection.ADR6000
                 }
                 finally
                 {
-                    sense.OnProgressUpdate -= RaiseProgressUpdate;
+                    progress.OnProgressUpdate -= RaiseProgressUpdate;
                 }
                 
                 // An empty body is reported as an invalid file instead of raising

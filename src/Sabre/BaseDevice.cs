@@ -26,12 +26,12 @@ namespace Tormera.Devices.DataCollection.Sabre
 
             if (name == "ComId")
             {
-                int temp;
+                int comId;
                 // The value is parsed with the invariant culture, and an unparsable value leaves
                 // ComId unchanged and returns false.
                 retVal = int.TryParse(newValue, System.Globalization.NumberStyles.Integer,
-                                      System.Globalization.CultureInfo.InvariantCulture, out temp);
-                if (retVal) this.ComId = temp;
+                                      System.Globalization.CultureInfo.InvariantCulture, out comId);
+                if (retVal) this.ComId = comId;
             }
 
             return retVal;

@@ -86,10 +86,10 @@ namespace Tormera.Devices.DataCollection.Sabre
             // PingResult stays false when no data came back.
             if (_data != null && _data.Data != null && _data.Data.Length>0)
             {
-                var s = System.Text.Encoding.ASCII.GetString(_data.Data)[0];
+                var firstCharacter = System.Text.Encoding.ASCII.GetString(_data.Data)[0];
                 // A reply starting with 'V' or 'T' counts as a failed ping; any other first
                 // character counts as success.
-                if (s == 'V' || s == 'T')
+                if (firstCharacter == 'V' || firstCharacter == 'T')
                 {
                     PingResult = false;
                 }
