@@ -40,10 +40,10 @@ namespace Tormera.Devices.DataCollection.Common
             }
             return type;
         }
-        public static void UpdateSetupFileArraySettings(this BaseFileHeader binnedData, IAdrSetupFile deviceSettings,
+        public static void UpdateSetupFileArraySettings(this BaseFileHeader fileHeader, IAdrSetupFile deviceSettings,
             JObject metadata)
         {
-            var arrayEntries = binnedData.BasicArrayInfo.Entries;
+            var arrayEntries = fileHeader.BasicArrayInfo.Entries;
 
             var arraySettings = deviceSettings.ArraySettings;
 
@@ -91,8 +91,7 @@ namespace Tormera.Devices.DataCollection.Common
                 metadataProvider = new DefaultMetadataProvider();
             }
 
-            var updatedMetadata = metadataProvider.GetUpdatedMetadata(metadata);
-            return updatedMetadata;
+            return metadataProvider.GetUpdatedMetadata(metadata);
         }
 
         public static JObject GetBasicMetadata(this BaseFileHeader fileHeader)
@@ -104,14 +103,13 @@ namespace Tormera.Devices.DataCollection.Common
             var sanitizedStation =
                 Regex.Replace(fileHeader.StationID, "[ \\*\\.\\?\\<\\>]", "_");
 
-            var metadata = new JObject
+            return new JObject
             {
                 ["SiteId"] = fileHeader.SiteID,
                 ["SanitizedSiteId"] = sanitizedSite,
                 ["StationNumber"] = fileHeader.StationID,
                 ["SanitizedStationNumber"] = sanitizedStation,
             };
-            return metadata;
         }
 
     }

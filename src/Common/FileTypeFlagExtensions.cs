@@ -43,11 +43,11 @@ namespace Tormera.Devices.DataCollection.Common
             return info != null ? info.FlagCharacter : 'X';
         }
 
-        public static FileTypeFlag GetFileTypeFromExtension(this string getExtension)
+        public static FileTypeFlag GetFileTypeFromExtension(this string extension)
         {
             // Matching ignores case, so ".PVR" and ".pvr" both give PVR; an unknown extension
             // gives Other.
-            var info = SupportedFileTypes.FirstOrDefault(p => string.Equals(p.DefaultExtension,getExtension,StringComparison.OrdinalIgnoreCase));
+            var info = SupportedFileTypes.FirstOrDefault(p => string.Equals(p.DefaultExtension,extension,StringComparison.OrdinalIgnoreCase));
             return info != null ? info.FileTypeFlag :  FileTypeFlag.Other;
         }
 

@@ -20,14 +20,14 @@ namespace Tormera.Devices.DataCollection.Common
             DeviceSettings.ChannelId = _channel.GetType().Name;
 
             // Wraps each fallback task so the request is logged before the real task is built.
-            foreach (var task in FallbackTaskFactory.TaskDictionary)
+            foreach (var entry in FallbackTaskFactory.TaskDictionary)
             {
-                TaskFactory.TaskDictionary[task.Key] = () =>
+                TaskFactory.TaskDictionary[entry.Key] = () =>
                 {
                     // The entry's key is captured per loop pass, so each wrapper logs its own task
                     // name.
-                    LogRequestedTask(task.Key);
-                    return task.Value.Invoke();
+                    LogRequestedTask(entry.Key);
+                    return entry.Value.Invoke();
                 };
             }
         }

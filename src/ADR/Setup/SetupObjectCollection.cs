@@ -10,11 +10,11 @@ namespace Tormera.Devices.DataCollection.ADR.Setup
     /// key has a usable object. The encoded form is each object in ascending key order as id,
     /// length, value; a change in an object is raised again with the key's name in front.
     /// </summary>
-    public class SetupObjectCollection<TEnum> : SetupObjectBlock
+    public class SetupObjectCollection<TKey> : SetupObjectBlock
     {
-        private readonly SortedDictionary<TEnum, IAdrObjectBlock> _objects = new SortedDictionary<TEnum, IAdrObjectBlock>();
+        private readonly SortedDictionary<TKey, IAdrObjectBlock> _objects = new SortedDictionary<TKey, IAdrObjectBlock>();
 
-        public IAdrObjectBlock this[TEnum key]
+        public IAdrObjectBlock this[TKey key]
         {
             get
             {
@@ -33,7 +33,7 @@ namespace Tormera.Devices.DataCollection.ADR.Setup
             }
         }
 
-        public void CreateIfNotPresent(TEnum key)
+        public void CreateIfNotPresent(TKey key)
         {
             _ = this[key];
         }
@@ -41,12 +41,12 @@ namespace Tormera.Devices.DataCollection.ADR.Setup
         /// <summary>
         /// The objects present, in ascending key order.
         /// </summary>
-        protected IEnumerable<KeyValuePair<TEnum, IAdrObjectBlock>> Objects => _objects;
+        protected IEnumerable<KeyValuePair<TKey, IAdrObjectBlock>> Objects => _objects;
 
         /// <summary>
         /// The object for a key used for the first time; bytes only, unless overridden.
         /// </summary>
-        protected virtual IAdrObjectBlock CreateObject(TEnum key)
+        protected virtual IAdrObjectBlock CreateObject(TKey key)
         {
             return new RawObjectBlock();
         }
@@ -54,7 +54,7 @@ namespace Tormera.Devices.DataCollection.ADR.Setup
         /// <summary>
         /// The name a key's changes are raised under.
         /// </summary>
-        protected virtual string NameOf(TEnum key)
+        protected virtual string NameOf(TKey key)
         {
             return key.ToString();
         }
@@ -62,7 +62,7 @@ namespace Tormera.Devices.DataCollection.ADR.Setup
         /// <summary>
         /// False for keys whose values are not kept when read.
         /// </summary>
-        protected virtual bool Keeps(TEnum key)
+        protected virtual bool Keeps(TKey key)
         {
             return true;
         }
@@ -103,11 +103,11 @@ namespace Tormera.Devices.DataCollection.ADR.Setup
             }
         }
 
-        private static TEnum ToKey(byte id)
+        private static TKey ToKey(byte id)
         {
-            return typeof(TEnum).IsEnum
-                ? (TEnum) Enum.ToObject(typeof(TEnum), id)
-                : (TEnum) Convert.ChangeType(id, typeof(TEnum));
+            return typeof(TKey).IsEnum
+                ? (TKey) Enum.ToObject(typeof(TKey), id)
+                : (TKey) Convert.ChangeType(id, typeof(TKey));
         }
     }
 }
