@@ -40,8 +40,8 @@ namespace Tormera.Devices.DataCollection.ADR
             // sets it, and moves the subscription to the new configuration.
             _studyConfigurationInitialized = true;
 
-            // Plain cast: if the setup type stops implementing IRaisesChanged, raisesChanged is null and the
-            // next line throws.
+            // Plain cast: if the setup type stops implementing IRaisesChanged, raisesChanged is null
+            // and the next line throws.
             var raisesChanged = _studyConfiguration as IRaisesChanged;
             raisesChanged.Changed += StudyConfigurationChanged;
         }
